@@ -15,7 +15,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
     using Infrastructure.Interfaces;
 
     using Microsoft.Practices.Prism.PubSubEvents;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Model;
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using CommonServiceLocator;
+using Unity;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model;
@@ -463,6 +465,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 baseDbContext = null;
 
                 baseDbContext = LocalContext.LocalContext.Instance;
+                // The context registered as ISheetMetalInterface was disposed above; the new one
+                // takes its place.
+                ServiceLocator.Current.GetInstance<IUnityContainer>().RegisterInstance<ISheetMetalInterface>("SheetMetalInterface", baseDbContext);
 
                 if (disposeDb)
                 {

@@ -7,7 +7,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.LocalConte
     using System.IO;
     using System.Linq;
     using Microsoft.Practices.Prism.Logging;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Model;
     using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
     using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;

@@ -3,7 +3,7 @@ using Microsoft.Practices.Prism.Mvvm;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
 using Melradex.Software.Shared.Cad.Common.Localization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Linq.Expressions;
 using System.Linq;
 

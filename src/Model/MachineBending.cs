@@ -7,7 +7,7 @@ using System.Data.Entity.ModelConfiguration;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 {

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
-using Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Validation;
 
 namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 {

@@ -2,13 +2,11 @@ using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.BaseClasses;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
 using Melradex.Software.Shared.Cad.Common.Localization;
-using Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Validation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Validation;
 
 namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.Mvvm;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Behaviors;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.MockUps;

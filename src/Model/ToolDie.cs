@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Behaviors;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
-using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Resources;
 
 namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 {

@@ -1,8 +1,6 @@
 using System;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
-using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Helpers;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
-using Constant = Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants.Constants;
 
 namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 {

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Host;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
+using Microsoft.Practices.Prism.PubSubEvents;
+using Unity;
+using Xunit;
+
+namespace ModuleDataModel.Tests
+{
+    /// <summary>
+    /// The module started once per test run through the host's bootstrap, on a database in a new
+    /// temporary folder that does not exist yet.
+    /// </summary>
+    public sealed class DatabaseFixture : IDisposable
+    {
+        public DatabaseFixture()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "ModuleDataModel.Tests", Guid.NewGuid().ToString("N"));
+            FolderExistedBeforeStart = Directory.Exists(Folder);
+            Container = HostBootstrapper.Start(Folder);
+            Repository = Container.Resolve<IRepository>("LocalContext");
+        }
+
+        public string Folder { get; }
+
+        public bool FolderExistedBeforeStart { get; }
+
+        public string DatabaseFile => Path.Combine(Folder, "DataModel.sdf");
+
+        public IUnityContainer Container { get; }
+
+        public IRepository Repository { get; }
+
+        /// <summary>
+        /// The service registered by the module, resolved anew since a Recreate* replaces it.
+        /// </summary>
+        public ISheetMetalInterface SheetMetalInterface => Container.Resolve<ISheetMetalInterface>("SheetMetalInterface");
+
+        public IEventAggregator Events => Container.Resolve<IEventAggregator>();
+
+        public void Dispose()
+        {
+            Repository.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Database")]
+    public class DatabaseCollection : ICollectionFixture<DatabaseFixture>
+    {
+    }
+}

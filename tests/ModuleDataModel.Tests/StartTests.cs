@@ -1,0 +1,82 @@
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
+using Xunit;
+
+namespace ModuleDataModel.Tests
+{
+    [Collection("Database")]
+    public class StartTests
+    {
+        private readonly DatabaseFixture fixture;
+
+        public StartTests(DatabaseFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        internal static long Count(DatabaseFixture fixture, string sql)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + fixture.DatabaseFile))
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                connection.Open();
+                return (long)command.ExecuteScalar();
+            }
+        }
+
+        [Fact]
+        public void FirstStartCreatesFolderAndDatabaseWithOptionsAndBuiltInAttributes()
+        {
+            Assert.False(fixture.FolderExistedBeforeStart);
+            Assert.True(File.Exists(fixture.DatabaseFile));
+            Assert.Equal(1, Count(fixture, "SELECT COUNT(*) FROM Options"));
+            Assert.Equal(3, Count(fixture, "SELECT COUNT(*) FROM AttributeDefinitions WHERE MelradexAttributeDefinitionType IN (1, 2, 3)"));
+            Assert.NotNull(fixture.Repository.GetOptions());
+            foreach (var type in new[] { MelradexAttributeDefinitionType.Coating, MelradexAttributeDefinitionType.FoilType, MelradexAttributeDefinitionType.IsGraphicalSurfaceScratchfree })
+            {
+                Assert.True(fixture.Repository.GetAttributeDefinition(type).IsMelradexAttributeDefinition);
+            }
+        }
+
+        [Fact]
+        public void ReopenKeepsSavedDataAndDropsUnsavedChanges()
+        {
+            var repository = fixture.Repository;
+            var saved = repository.CreateMaterial("StartSaved");
+            repository.Add(saved);
+            repository.SaveChanges();
+            var history = Count(fixture, "SELECT COUNT(*) FROM __MigrationHistory");
+
+            repository.Add(repository.CreateMaterial("StartUnsaved"));
+            repository.RecreateInMemory();
+
+            Assert.Single(repository.GetMaterials("StartSaved"));
+            Assert.Single(fixture.SheetMetalInterface.GetMaterials("StartSaved"));
+            Assert.Empty(repository.GetMaterials("StartUnsaved"));
+            Assert.Equal(history, Count(fixture, "SELECT COUNT(*) FROM __MigrationHistory"));
+            Assert.Equal(1, Count(fixture, "SELECT COUNT(*) FROM Options"));
+        }
+
+        [Fact]
+        public void RecreateRepositoryRebuildsTheDatabaseAndKeepsTheOptions()
+        {
+            var repository = fixture.Repository;
+            Assert.True(repository.GetOptions().TryAssignPasswordOptions(true, "secret"));
+            repository.Add(repository.CreateMaterial("StartBeforeRebuild"));
+            repository.SaveChanges();
+
+            repository.RecreateRepository();
+
+            Assert.Empty(repository.GetMaterials("StartBeforeRebuild"));
+            Assert.Equal("secret", repository.GetOptions().Password);
+            Assert.True(repository.GetOptions().UsingPassword);
+            Assert.Equal(1, Count(fixture, "SELECT COUNT(*) FROM Options"));
+            Assert.NotNull(repository.GetAttributeDefinition(MelradexAttributeDefinitionType.Coating));
+            Assert.True(fixture.Repository.GetOptions().TryAssignPasswordOptions(false, string.Empty));
+            repository.SaveChanges();
+        }
+    }
+}
