@@ -297,6 +297,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.LocalConte
             modelBuilder.Entity<Formulary>().Property(f => f.Shortening).IsOptional();
             modelBuilder.Entity<Formulary>().Property(f => f.ZShortening).IsOptional();
             modelBuilder.Entity<Formulary>().Property(f => f.AllowedUnitSystem).IsRequired();
+            modelBuilder.Entity<Formulary>().Property(f => f.IsGeneralFormulary).IsRequired();
             modelBuilder.Entity<Formulary>().Property(f => f.MaterialId);
             // Formulas cascade from four parents: material, machine, piston group and die group.
             // Removing any one of these parents removes the formulas that refer to it.
