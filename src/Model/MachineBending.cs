@@ -567,8 +567,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         {
             var distincts = new HashSet<double>(this.MachineBendingShortenings.Select(measurement => measurement.InclusiveAngle));
             List<double> tols = distincts.ToList();
-            BaseDbContext.SortAndFilterList(tols, Precisions.PrecisionDoubleType);
-            return tols;
+            return BaseDbContext.SortAndFilterList(tols, Precisions.PrecisionDoubleType);
         }
 
         /// <summary>
@@ -579,8 +578,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         {
             var distincts = new HashSet<double>(this.MachineBendingShortenings.Select(measurement => measurement.Radius));
             List<double> tols = distincts.ToList();
-            BaseDbContext.SortAndFilterList(tols, Precisions.PrecisionDoubleType);
-            return tols;
+            return BaseDbContext.SortAndFilterList(tols, Precisions.PrecisionDoubleType);
 
         }
 

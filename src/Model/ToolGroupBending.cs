@@ -663,8 +663,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             // The HashSet drops only exactly equal values before the list is sorted and filtered
             // with the precision.
             var inclusiveAnglesList = new HashSet<double>(ToolGroupBendingMeasurements.Select(measurement => measurement.InclusiveAngle)).ToList();
-            BaseDbContext.SortAndFilterList(inclusiveAnglesList, Precisions.PrecisionDoubleType);
-            return inclusiveAnglesList;
+            return BaseDbContext.SortAndFilterList(inclusiveAnglesList, Precisions.PrecisionDoubleType);
         }
 
         /// <summary>
@@ -676,8 +675,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             // Same de-duplication as the angle list, applied to production radii of all
             // measurements, hem ones included.
             var radiiList = new HashSet<double>(ToolGroupBendingMeasurements.Select(measurement => measurement.ProductionRadius)).ToList();
-            BaseDbContext.SortAndFilterList(radiiList, Precisions.PrecisionDoubleType);
-            return radiiList;
+            return BaseDbContext.SortAndFilterList(radiiList, Precisions.PrecisionDoubleType);
         }
 
         #endregion
