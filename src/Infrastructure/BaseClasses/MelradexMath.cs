@@ -1,4 +1,5 @@
 using System;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 
 namespace Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.BaseClasses
 {
@@ -11,8 +12,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.BaseClasses
 
         /// <summary>
         /// The DIN shortening with the neutral axis at half the thickness (correction factor 1):
-        /// up to 90 degrees (pi - a)(r + t/2) - 2(r + t), up to 165 degrees the leg setback uses
-        /// tan of half the bend, above that 0. The inclusive angle is in degrees.
+        /// up to 90 degrees (pi - a)(r + t/2) - 2(r + t), up to and including 165 degrees (as in
+        /// the DIN formula) the leg setback uses tan of half the bend, above that 0. The inclusive
+        /// angle is in degrees.
         /// </summary>
         public static double GetShorteningForNeutralAxis(double inclusiveAngle, double radius, double thickness)
         {
@@ -24,7 +26,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.BaseClasses
                 return arc - 2 * (radius + thickness);
             }
 
-            return inclusiveAngle < 165 ? arc - 2 * (radius + thickness) * Math.Tan(bend / 2) : 0;
+            return inclusiveAngle < 165 + Precisions.PrecisionDoubleType ? arc - 2 * (radius + thickness) * Math.Tan(bend / 2) : 0;
         }
 
         #endregion
