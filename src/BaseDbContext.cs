@@ -1122,8 +1122,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         public bool DoTransaction(Func<bool> operation)
         {
             var result = false;
-            // The transaction is committed before SaveChanges, so the save itself runs outside it;
-            // an exception in the operation or the save rolls back and yields false.
+            // The save runs inside the transaction, which is committed after it; an exception in
+            // the operation or the save rolls back and yields false.
             using (DbContextTransaction transaction = this.Database.BeginTransaction())
             {
                 try
@@ -1132,16 +1132,16 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                     {
                         // A null operation counts as success and simply saves.
                         result = true;
-                        transaction.Commit();
                         this.SaveChanges();
+                        transaction.Commit();
                     }
                     else
                     {
                         result = operation();
                         if (result)
                         {
-                            transaction.Commit();
                             this.SaveChanges();
+                            transaction.Commit();
                         }
                         else
                         {
@@ -1151,6 +1151,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 }
                 catch (Exception)
                 {
+                    result = false;
                     transaction.Rollback();
                 }
             }
