@@ -1,0 +1,418 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.SQLite;
+using System.Linq;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Events;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
+using Xunit;
+
+namespace ModuleDataModel.Tests
+{
+    [Collection("Database")]
+    public class RepositoryTests
+    {
+        private const string SaveRefused = "Elements with errors! Saving aborted.";
+
+        private readonly DatabaseFixture fixture;
+
+        public RepositoryTests(DatabaseFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private IRepository Repository => fixture.Repository;
+
+        /// <summary>
+        /// The first column of the first row of the query on the database file, as long (or the
+        /// text as stored); the values are bound to @p0, @p1, ...
+        /// </summary>
+        private object Scalar(string sql, params object[] values)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + fixture.DatabaseFile))
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+
+                connection.Open();
+                var value = command.ExecuteScalar();
+                return value is string ? value : Convert.ToInt64(value);
+            }
+        }
+
+        private long Count(string sql, params object[] values) => (long)Scalar(sql, values);
+
+        private long Counter(string typeName) => Count("SELECT Counter FROM IDCounters WHERE TypeName = @p0", typeName);
+
+        private static string Error(object entity) => ((IDataErrorInfo)entity).Error;
+
+        private static IEnumerable<int> Ids(IEnumerable<ISheetMetalData> entities) => entities.Select(entity => entity.Id);
+
+        private static T Added<T>(IRepository repository, T entity) where T : class, ISheetMetalData
+        {
+            repository.Add(entity);
+            return entity;
+        }
+
+        private IMaterial NewMaterial(string name)
+        {
+            var material = Repository.CreateMaterial(name);
+            material.Density = 7.85;
+            return Added(Repository, material);
+        }
+
+        private ISheet NewSheet(string name, IMaterial material, UnitSystemFlags unitSystem = UnitSystemFlags.Both)
+        {
+            var sheet = Repository.CreateSheet(name, 2);
+            sheet.Material = material;
+            sheet.AllowedUnitSystem = unitSystem;
+            return Added(Repository, sheet);
+        }
+
+        [Fact]
+        public void AddAndSaveCountsIdsPerTypePublishesEventsAndKeepsLinksAfterReopen()
+        {
+            var repository = Repository;
+            var addedMaterials = new List<IMaterial>();
+            var addedSheets = new List<ISheet>();
+            var changes = 0;
+            fixture.Events.GetEvent<ItemAddedEvent<IMaterial>>().Subscribe(addedMaterials.Add);
+            fixture.Events.GetEvent<ItemAddedEvent<ISheet>>().Subscribe(addedSheets.Add);
+            fixture.Events.GetEvent<DataModelChangedEvent>().Subscribe(args => changes++);
+
+            var material = NewMaterial("R1Material");
+            var sheet = NewSheet("R1Sheet", material);
+            var dieGroup = Added(repository, repository.CreateToolDieGroup("R1DieGroup"));
+            var pistonGroup = Added(repository, repository.CreateToolPistonGroup("R1PistonGroup"));
+            var die = repository.CreateToolDie("R1Die");
+            die.ToolDieGroup = dieGroup;
+            repository.Add(die);
+            var piston = repository.CreateToolPiston("R1Piston");
+            piston.ToolPistonGroup = pistonGroup;
+            repository.Add(piston);
+            var machine = Added(repository, repository.CreateMachine("R1Machine"));
+            var toolList = Added(repository, repository.CreateToolList("R1ToolList"));
+            var second = NewMaterial("R1Material2");
+
+            Assert.Equal(new[] { material, second }, addedMaterials.Where(m => m.Name.StartsWith("R1")));
+            Assert.Equal(new[] { sheet }, addedSheets.Where(s => s.Name == "R1Sheet"));
+            Assert.Equal(material.Id + 1, second.Id);
+            Assert.Equal(0, changes);
+            repository.SaveChanges();
+            Assert.Equal(1, changes);
+            Assert.Equal(second.Id, Counter("Material"));
+            Assert.Equal(sheet.Id, Counter("Sheet"));
+            Assert.Equal(machine.ToolList.Id + 1, toolList.Id);
+            Assert.Equal(toolList.Id, Counter("ToolList"));
+            Assert.Equal(1, repository.GetOptions().Id);
+
+            repository.RecreateInMemory();
+            var third = NewMaterial("R1Material3");
+            Assert.Equal(second.Id + 1, third.Id);
+            repository.SaveChanges();
+
+            var loadedSheet = repository.GetSheets("R1Sheet").Single();
+            Assert.Equal(sheet.Id, loadedSheet.Id);
+            Assert.Equal("R1Material", loadedSheet.Material.Name);
+            Assert.Contains(loadedSheet, loadedSheet.Material.Sheets);
+            Assert.Equal("R1DieGroup", repository.GetToolDies("R1Die").Single().ToolDieGroup.Name);
+            Assert.Equal("R1PistonGroup", repository.GetToolPistons("R1Piston").Single().ToolPistonGroup.Name);
+            Assert.Equal("Werkzeugliste von R1Machine", repository.GetMachines("R1Machine").Single().ToolList.Name);
+            Assert.Single(repository.GetToolLists(), list => list.Name == "R1ToolList");
+        }
+
+        [Fact]
+        public void SaveIsRefusedWhileAnEntityHasAnErrorAndWritesNothing()
+        {
+            var repository = Repository;
+            try
+            {
+                var material = NewMaterial("R2Material");
+                var sheet = Repository.CreateSheet("R2Sheet", 1);
+                repository.Add(sheet);
+                var materialError = ((IDataErrorInfo)sheet)["Material"];
+                Assert.Equal("Werkstoffverweis darf nicht leer sein!", materialError);
+                Assert.Equal(materialError, Error(sheet));
+
+                var refused = Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
+                Assert.Equal(SaveRefused, refused.Message);
+                Assert.Equal(0, Count("SELECT COUNT(*) FROM Materials WHERE Name = 'R2Material'"));
+
+                sheet.Material = material;
+                Assert.Equal(string.Empty, Error(sheet));
+                sheet.Thickness = 0;
+                Assert.NotEmpty(((IDataErrorInfo)sheet)["Thickness"]);
+                Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
+                sheet.Thickness = -1;
+                Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
+
+                sheet.Thickness = 1.5;
+                material.Density = 0;
+                Assert.NotEmpty(((IDataErrorInfo)material)["Density"]);
+                Assert.Equal(((IDataErrorInfo)material)["Density"], Error(material));
+                Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
+                Assert.Equal(0, Count("SELECT COUNT(*) FROM Sheets WHERE Name = 'R2Sheet'"));
+
+                material.Density = 2.7;
+                Assert.Equal(string.Empty, Error(material));
+                repository.SaveChanges();
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM Sheets WHERE Name = 'R2Sheet' AND Thickness = 1.5"));
+            }
+            finally
+            {
+                repository.RecreateInMemory();
+            }
+        }
+    
+        [Fact]
+        public void RemoveDeletesWithTheModelsCascadesButNeverTheGeneralFormula()
+        {
+            var repository = Repository;
+            var deleted = new List<IMaterial>();
+            fixture.Events.GetEvent<ItemDeletedEvent<IMaterial>>().Subscribe(deleted.Add);
+            var material = NewMaterial("R3Material");
+            var sheet = NewSheet("R3Sheet", material);
+            var machine = Added(repository, repository.CreateMachine("R3Machine"));
+            var machineBending = Added(repository, repository.CreateMachineBending(machine, sheet));
+            Added(repository, repository.CreateMachineBendingShortening(machineBending, 90, 1, 2));
+            var dieGroup = Added(repository, repository.CreateToolDieGroup("R3DieGroup"));
+            var pistonGroup = Added(repository, repository.CreateToolPistonGroup("R3PistonGroup"));
+            var groupBending = Added(repository, repository.CreateToolGroupBending(dieGroup, pistonGroup, sheet));
+            var general = repository.CreateGeneralFormulary();
+            if (general.Id == 0)
+            {
+                repository.Add(general);
+            }
+
+            repository.SaveChanges();
+
+            repository.Remove(material);
+            Assert.Equal(new[] { material }, deleted);
+            repository.SaveChanges();
+
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM Materials WHERE Id = @p0", material.Id));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM Sheets WHERE Id = @p0", sheet.Id));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM MachineBendings WHERE Id = @p0", machineBending.Id));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM MachineBendingShortenings WHERE MachineBendingId = @p0", machineBending.Id));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolGroupBendings WHERE Id = @p0", groupBending.Id));
+            Assert.Empty(repository.GetSheets("R3Sheet"));
+            Assert.Empty(machine.MachineBendings);
+            Assert.Single(repository.GetMachines("R3Machine"));
+
+            repository.Remove(general);
+            repository.SaveChanges();
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM Formularies WHERE Id = @p0", general.Id));
+        }
+
+        [Fact]
+        public void SettingTheDefaultMaterialOrMachineClearsTheFormerDefault()
+        {
+            var repository = Repository;
+            var formerMaterial = repository.GetMaterials().FirstOrDefault(m => m.IsDefaultMaterial);
+            var formerMachine = repository.GetMachines().FirstOrDefault(m => m.IsDefaultMachine);
+            var first = NewMaterial("R4Material1");
+            var second = NewMaterial("R4Material2");
+            var firstMachine = Added(repository, repository.CreateMachine("R4Machine1"));
+            var secondMachine = Added(repository, repository.CreateMachine("R4Machine2"));
+            try
+            {
+                first.IsDefaultMaterial = true;
+                second.IsDefaultMaterial = true;
+                firstMachine.IsDefaultMachine = true;
+                secondMachine.IsDefaultMachine = true;
+
+                Assert.False(first.IsDefaultMaterial);
+                Assert.True(second.IsDefaultMaterial);
+                Assert.False(firstMachine.IsDefaultMachine);
+                Assert.True(secondMachine.IsDefaultMachine);
+                Assert.Single(repository.GetMaterials(), m => m.IsDefaultMaterial);
+                Assert.Single(repository.GetMachines(), m => m.IsDefaultMachine);
+            }
+            finally
+            {
+                second.IsDefaultMaterial = false;
+                secondMachine.IsDefaultMachine = false;
+                if (formerMaterial != null)
+                {
+                    formerMaterial.IsDefaultMaterial = true;
+                }
+
+                if (formerMachine != null)
+                {
+                    formerMachine.IsDefaultMachine = true;
+                }
+
+                repository.SaveChanges();
+            }
+        }
+
+        [Fact]
+        public void ToolsInAMachinesToolListAreStoredAsCombinationsAndSetItsBendType()
+        {
+            var repository = Repository;
+            var machine = Added(repository, repository.CreateMachine("R5Machine"));
+            var die = Added(repository, repository.CreateToolDie("R5Die"));
+            var piston = Added(repository, repository.CreateToolPiston("R5Piston"));
+            Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
+
+            machine.ToolList.ToolDies.Add(die);
+            machine.ToolList.ToolPistons.Add(piston);
+            Assert.Equal(MachineBendType.Type1, machine.MachineBendType);
+            Assert.Contains(machine.ToolList, die.ToolLists);
+            repository.SaveChanges();
+            var listId = machine.ToolList.Id;
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0 AND ToolListId = @p1", die.Id, listId));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM ToolPistonToolListCombinations WHERE ToolPistonId = @p0 AND ToolListId = @p1", piston.Id, listId));
+
+            repository.RecreateInMemory();
+            machine = repository.GetMachines("R5Machine").Single();
+            Assert.Equal(new[] { "R5Die" }, machine.ToolList.ToolDies.Select(d => d.Name));
+            Assert.Equal(new[] { "R5Piston" }, machine.ToolList.ToolPistons.Select(p => p.Name));
+            Assert.Equal(MachineBendType.Type1, machine.MachineBendType);
+
+            machine.ToolList.ToolDies.Remove(machine.ToolList.ToolDies.Single());
+            repository.SaveChanges();
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolListId = @p0", listId));
+            Assert.Equal(MachineBendType.Type1, machine.MachineBendType);
+            machine.ToolList.ToolPistons.Remove(machine.ToolList.ToolPistons.Single());
+            repository.SaveChanges();
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolPistonToolListCombinations WHERE ToolListId = @p0", listId));
+            Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
+            Assert.Single(repository.GetToolDies("R5Die"));
+        }
+
+        [Fact]
+        public void HasChangesAndLoadEntityFollowTheTrackedState()
+        {
+            var repository = Repository;
+            var material = repository.CreateMaterial("R6Material");
+            Assert.True(repository.HasChanges(material));
+            repository.Add(material);
+            Assert.True(repository.HasChanges(material));
+            repository.SaveChanges();
+            Assert.False(repository.HasChanges(material));
+            material.Density = 1;
+            Assert.True(repository.HasChanges(material));
+            repository.SaveChanges();
+
+            repository.AutoDetectChangesEnabled = false;
+            try
+            {
+                material.Density = 2;
+                Assert.False(repository.HasChanges(material));
+                repository.SaveChanges();
+            }
+            finally
+            {
+                repository.AutoDetectChangesEnabled = true;
+            }
+
+            Assert.Equal(2L, Scalar("SELECT Density FROM Materials WHERE Id = @p0", material.Id));
+            repository.RecreateInMemory();
+            var loaded = repository.LoadEntity(material);
+            Assert.NotSame(material, loaded);
+            Assert.Same(repository.GetMaterials("R6Material").Single(), loaded);
+            Assert.Throws<ApplicationException>(() => repository.LoadEntity(repository.CreateMaterial("R6Unsaved")));
+        }
+
+        [Fact]
+        public void DoTransactionSavesOnTrueAndRollsBackOnFalseOrAnException()
+        {
+            var repository = Repository;
+            try
+            {
+                Assert.True(repository.DoTransaction(() => { NewMaterial("R6Committed"); return true; }));
+                Assert.False(repository.HasChanges(repository.GetMaterials("R6Committed").Single()));
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM Materials WHERE Name = 'R6Committed'"));
+
+                Assert.False(repository.DoTransaction(() => { NewMaterial("R6False"); repository.SaveChanges(); return false; }));
+                Assert.False(repository.DoTransaction(() => { NewMaterial("R6Thrown"); repository.SaveChanges(); throw new InvalidOperationException(); }));
+                Assert.False(repository.DoTransaction(() => { repository.Add(repository.CreateSheet("R6Invalid", 1)); return true; }));
+                Assert.Equal(0, Count("SELECT COUNT(*) FROM Materials WHERE Name IN ('R6False', 'R6Thrown')"));
+            }
+            finally
+            {
+                repository.RecreateInMemory();
+            }
+        }
+
+        [Fact]
+        public void AllowedUnitSystemFiltersSheetsFormulasAndBendings()
+        {
+            var repository = Repository;
+            var former = repository.AllowedUnitSystem;
+            var material = NewMaterial("R6UnitMaterial");
+            var machine = Added(repository, repository.CreateMachine("R6UnitMachine"));
+            var metric = NewSheet("R6Metric", material, UnitSystemFlags.Metric);
+            var inch = NewSheet("R6Inch", material, UnitSystemFlags.Inch);
+            var both = NewSheet("R6Both", material, UnitSystemFlags.Both);
+            var metricBending = Added(repository, repository.CreateMachineBending(machine, metric));
+            var inchBending = Added(repository, repository.CreateMachineBending(machine, inch));
+            var inchGroupBending = Added(repository, repository.CreateToolGroupBending(null, null, inch));
+            var metricFormula = repository.CreateFormulary();
+            metricFormula.TryAssignToMaterial(material, UnitSystemFlags.Metric, out _);
+            repository.Add(metricFormula);
+            var inchFormula = repository.CreateFormulary();
+            inchFormula.TryAssignToMaterial(material, UnitSystemFlags.Inch, out _);
+            repository.Add(inchFormula);
+            repository.SaveChanges();
+            try
+            {
+                repository.AllowedUnitSystem = UnitSystemFlags.Metric;
+                Assert.Contains(metric, repository.GetSheets());
+                Assert.Contains(both, repository.GetSheets());
+                Assert.DoesNotContain(inch, repository.GetSheets());
+                Assert.Contains(metricFormula.Id, Ids(repository.GetFormularies()));
+                Assert.DoesNotContain(inchFormula.Id, Ids(repository.GetMaterialFormularies()));
+                Assert.Contains(metricBending.Id, Ids(repository.GetMachineBendings()));
+                Assert.DoesNotContain(inchBending.Id, Ids(repository.GetMachineBendings()));
+                Assert.DoesNotContain(inchGroupBending.Id, Ids(repository.GetToolGroupBendings()));
+                Assert.Equal(UnitSystemFlags.Metric, repository.CreateSheet("R6New", 1).AllowedUnitSystem);
+
+                repository.AllowedUnitSystem = UnitSystemFlags.Both;
+                Assert.Contains(inch, repository.GetSheets());
+                Assert.Contains(inchFormula.Id, Ids(repository.GetFormularies()));
+                Assert.Contains(inchGroupBending.Id, Ids(repository.GetToolGroupBendings()));
+            }
+            finally
+            {
+                repository.AllowedUnitSystem = former;
+            }
+        }
+
+        [Fact]
+        public void PasswordOptionsAreStoredEncryptedAndReadBackAfterReopen()
+        {
+            var repository = Repository;
+            try
+            {
+                Assert.True(repository.GetOptions().TryAssignPasswordOptions(true, "secret"));
+                repository.SaveChanges();
+                var stored = (string)Scalar("SELECT Password FROM Options");
+                Assert.False(string.IsNullOrEmpty(stored));
+                Assert.DoesNotContain("secret", stored);
+
+                repository.RecreateInMemory();
+                var options = repository.GetOptions();
+                Assert.Equal("secret", options.Password);
+                Assert.True(options.UsingPassword);
+                Assert.False(options.TryAssignPasswordOptions(true, string.Empty));
+                Assert.Equal("secret", options.Password);
+                Assert.True(options.UsingPassword);
+            }
+            finally
+            {
+                Assert.True(repository.GetOptions().TryAssignPasswordOptions(false, "other"));
+                repository.SaveChanges();
+            }
+
+            Assert.Equal(string.Empty, repository.GetOptions().Password);
+            Assert.False(repository.GetOptions().UsingPassword);
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM Options WHERE UsingPassword = 0"));
+        }
+    }
+}
