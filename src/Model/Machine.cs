@@ -178,7 +178,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             get 
             {
                 // Reading a missing tool list records a validation error as a side effect of the
-                // getter. Nothing here clears that error again.
+                // getter. Assigning a tool list through the setter clears it again.
                 if (ToolList == null)
                 {
                     DataErrorInfoBehavior.SetError(() => ((IMachine)this).ToolList, LocalizationProvider.Current.GetLocalizedMelradexMessage(60550, "Die Werkzeugliste der Maschine '{0}' ist nicht vorhanden.", new object[] { Name }));
@@ -193,6 +193,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 if (ToolList == null)
                 {
                     DataErrorInfoBehavior.SetError(() => ((IMachine)this).ToolList, LocalizationProvider.Current.GetLocalizedMelradexMessage(60551, "Die Werkzeugliste der Maschine '{0}' muss vorhanden sein.", new object[] { Name }));
+                }
+                else
+                {
+                    DataErrorInfoBehavior.SetError(() => ((IMachine)this).ToolList, string.Empty);
                 }
             }
         }
