@@ -129,6 +129,8 @@ namespace ModuleDataModel.Tests
         public void SaveIsRefusedWhileAnEntityHasAnErrorAndWritesNothing()
         {
             var repository = Repository;
+            var changes = 0;
+            fixture.Events.GetEvent<DataModelChangedEvent>().Subscribe(args => changes++);
             try
             {
                 var material = NewMaterial("R2Material");
@@ -159,8 +161,19 @@ namespace ModuleDataModel.Tests
 
                 material.Density = 2.7;
                 Assert.Equal(string.Empty, Error(material));
+                var machine = Added(repository, repository.CreateMachine("R2Machine"));
+                var toolList = machine.ToolList;
+                machine.ToolList = null;
+                Assert.Equal("Die Werkzeugliste der Maschine 'R2Machine' muss vorhanden sein.", Error(machine));
+                Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
+                Assert.Equal(0, changes);
+
+                machine.ToolList = toolList;
+                Assert.Equal(string.Empty, Error(machine));
                 repository.SaveChanges();
+                Assert.Equal(1, changes);
                 Assert.Equal(1, Count("SELECT COUNT(*) FROM Sheets WHERE Name = 'R2Sheet' AND Thickness = 1.5"));
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM Machines WHERE Name = 'R2Machine' AND ToolListId = @p0", toolList.Id));
             }
             finally
             {
@@ -182,6 +195,8 @@ namespace ModuleDataModel.Tests
             var dieGroup = Added(repository, repository.CreateToolDieGroup("R3DieGroup"));
             var pistonGroup = Added(repository, repository.CreateToolPistonGroup("R3PistonGroup"));
             var groupBending = Added(repository, repository.CreateToolGroupBending(dieGroup, pistonGroup, sheet));
+            var die = Added(repository, repository.CreateToolDie("R3Die"));
+            machine.ToolList.ToolDies.Add(die);
             var general = repository.CreateGeneralFormulary();
             if (general.Id == 0)
             {
@@ -191,6 +206,7 @@ namespace ModuleDataModel.Tests
             repository.SaveChanges();
 
             repository.Remove(material);
+            repository.Remove(die);
             Assert.Equal(new[] { material }, deleted);
             repository.SaveChanges();
 
@@ -202,6 +218,9 @@ namespace ModuleDataModel.Tests
             Assert.Empty(repository.GetSheets("R3Sheet"));
             Assert.Empty(machine.MachineBendings);
             Assert.Single(repository.GetMachines("R3Machine"));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0", die.Id));
+            Assert.Empty(machine.ToolList.ToolDies);
+            Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
 
             repository.Remove(general);
             repository.SaveChanges();
@@ -372,6 +391,10 @@ namespace ModuleDataModel.Tests
                 Assert.DoesNotContain(inchBending.Id, Ids(repository.GetMachineBendings()));
                 Assert.DoesNotContain(inchGroupBending.Id, Ids(repository.GetToolGroupBendings()));
                 Assert.Equal(UnitSystemFlags.Metric, repository.CreateSheet("R6New", 1).AllowedUnitSystem);
+
+                repository.RecreateInMemory();
+                Assert.Equal(UnitSystemFlags.Metric, repository.AllowedUnitSystem);
+                Assert.DoesNotContain(inch.Id, Ids(repository.GetSheets()));
 
                 repository.AllowedUnitSystem = UnitSystemFlags.Both;
                 Assert.Contains(inch, repository.GetSheets());
