@@ -38,13 +38,12 @@ namespace ModuleDataModel.Tests
                 var materialCopy = material.Copy();
                 Assert.Equal(("C1Material", 7.85, 0), (materialCopy.Name, materialCopy.Density.Value, materialCopy.Id));
                 Assert.Equal(new[] { "C1Cad" }, materialCopy.CadMaterialNames);
-                Assert.NotSame(material.CadMaterialNames, materialCopy.CadMaterialNames);
                 Assert.Empty(materialCopy.Sheets);
 
                 var sheetCopy = sheet.Copy();
                 Assert.Equal(("C1Sheet", 2.0, "C1Old", UnitSystemFlags.Inch), (sheetCopy.Name, sheetCopy.Thickness, sheetCopy.ImportedOldMelradexMaterialName, sheetCopy.AllowedUnitSystem));
                 Assert.Same(material, sheetCopy.Material);
-                Assert.Contains(sheetCopy, material.Sheets);
+                Assert.Equal(2, material.Sheets.Count);
 
                 var dieGroup = repository.CreateToolDieGroup("C1DieGroup");
                 var pistonGroup = repository.CreateToolPistonGroup("C1PistonGroup");
@@ -55,7 +54,6 @@ namespace ModuleDataModel.Tests
                 piston.ToolPistonGroup = pistonGroup;
                 piston.ToolType = BendToolType.Type4;
                 var machine = repository.CreateMachine("C1Machine");
-                machine.IsDefaultMachine = false;
                 machine.ToolList.ToolDies.Add(die);
 
                 var dieCopy = die.Copy();

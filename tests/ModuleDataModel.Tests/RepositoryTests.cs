@@ -6,6 +6,7 @@ using System.Linq;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Events;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
+using Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model;
 using Xunit;
 
 namespace ModuleDataModel.Tests
@@ -180,7 +181,7 @@ namespace ModuleDataModel.Tests
                 repository.RecreateInMemory();
             }
         }
-    
+
         [Fact]
         public void RemoveDeletesWithTheModelsCascadesButNeverTheGeneralFormula()
         {
@@ -222,8 +223,11 @@ namespace ModuleDataModel.Tests
             Assert.Empty(machine.ToolList.ToolDies);
             Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
 
+            var deletedFormulas = new List<IFormulary>();
+            fixture.Events.GetEvent<ItemDeletedEvent<IFormulary>>().Subscribe(deletedFormulas.Add);
             repository.Remove(general);
             repository.SaveChanges();
+            Assert.Empty(deletedFormulas);
             Assert.Equal(1, Count("SELECT COUNT(*) FROM Formularies WHERE Id = @p0", general.Id));
         }
 
@@ -426,6 +430,12 @@ namespace ModuleDataModel.Tests
                 Assert.False(options.TryAssignPasswordOptions(true, string.Empty));
                 Assert.Equal("secret", options.Password);
                 Assert.True(options.UsingPassword);
+
+                var second = new Options();
+                repository.Add(second);
+                Assert.Throws<ApplicationException>(() => repository.GetOptions());
+                repository.Remove(second);
+                Assert.Same(options, repository.GetOptions());
             }
             finally
             {
