@@ -31,7 +31,7 @@ namespace ModuleDataModel.Tests
 
         private long ValueRows(ISheet sheet)
         {
-            return StartTests.Count(fixture, "SELECT COUNT(*) FROM AttributeValues WHERE SheetId = " + sheet.Id);
+            return fixture.Count("SELECT COUNT(*) FROM AttributeValues WHERE SheetId = @p0", sheet.Id);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Host;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
@@ -37,11 +38,35 @@ namespace ModuleDataModel.Tests
         /// </summary>
         public ISheetMetalInterface SheetMetalInterface => Container.Resolve<ISheetMetalInterface>("SheetMetalInterface");
 
+        /// <summary>
+        /// The first column of the first row of the SQL run on the database file, as long (or the
+        /// text as stored); the values are bound to @p0, @p1, ...
+        /// </summary>
+        public object Scalar(string sql, params object[] values)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + DatabaseFile))
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+
+                connection.Open();
+                var value = command.ExecuteScalar();
+                return value is string ? value : Convert.ToInt64(value);
+            }
+        }
+
+        public long Count(string sql, params object[] values) => (long)Scalar(sql, values);
+
         public IEventAggregator Events => Container.Resolve<IEventAggregator>();
 
         public void Dispose()
         {
             Repository.Dispose();
+            SQLiteConnection.ClearAllPools();
+            Directory.Delete(Folder, true);
         }
     }
 

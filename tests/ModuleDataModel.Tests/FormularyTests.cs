@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Data.SQLite;
 using System.Linq;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
@@ -34,16 +33,6 @@ namespace ModuleDataModel.Tests
         private IFormulary Single(string materialName, Func<IFormulary, bool> filter)
         {
             return Repository.GetFormularies().Single(f => f.Material != null && f.Material.Name == materialName && filter(f));
-        }
-
-        private void Execute(string sql)
-        {
-            using (var connection = new SQLiteConnection("Data Source=" + fixture.DatabaseFile))
-            using (var command = new SQLiteCommand(sql, connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
         }
 
         [Fact]
@@ -218,7 +207,7 @@ namespace ModuleDataModel.Tests
             Assert.Equal(string.Empty, Queries.Error);
 
             // A database holding two general formulas: the first is returned, the count reported.
-            Execute("INSERT INTO Formularies (Id, AllowedUnitSystem, IsGeneralFormulary) SELECT MAX(Id) + 100000, 0, 1 FROM Formularies");
+            fixture.Scalar("INSERT INTO Formularies (Id, AllowedUnitSystem, IsGeneralFormulary) SELECT MAX(Id) + @p0, @p1, @p2 FROM Formularies", 100000, 0, true);
             try
             {
                 Repository.RecreateInMemory();
@@ -227,7 +216,7 @@ namespace ModuleDataModel.Tests
             }
             finally
             {
-                Execute("DELETE FROM Formularies WHERE Id = (SELECT MAX(Id) FROM Formularies)");
+                fixture.Scalar("DELETE FROM Formularies WHERE Id = (SELECT MAX(Id) FROM Formularies)");
                 Repository.RecreateInMemory();
             }
         }

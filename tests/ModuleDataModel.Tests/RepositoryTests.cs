@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data.SQLite;
 using System.Linq;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Events;
@@ -25,29 +24,7 @@ namespace ModuleDataModel.Tests
 
         private IRepository Repository => fixture.Repository;
 
-        /// <summary>
-        /// The first column of the first row of the query on the database file, as long (or the
-        /// text as stored); the values are bound to @p0, @p1, ...
-        /// </summary>
-        private object Scalar(string sql, params object[] values)
-        {
-            using (var connection = new SQLiteConnection("Data Source=" + fixture.DatabaseFile))
-            using (var command = new SQLiteCommand(sql, connection))
-            {
-                for (var i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-
-                connection.Open();
-                var value = command.ExecuteScalar();
-                return value is string ? value : Convert.ToInt64(value);
-            }
-        }
-
-        private long Count(string sql, params object[] values) => (long)Scalar(sql, values);
-
-        private long Counter(string typeName) => Count("SELECT Counter FROM IDCounters WHERE TypeName = @p0", typeName);
+        private long Counter(string typeName) => fixture.Count("SELECT Counter FROM IDCounters WHERE TypeName = @p0", typeName);
 
         private static string Error(object entity) => ((IDataErrorInfo)entity).Error;
 
@@ -143,7 +120,7 @@ namespace ModuleDataModel.Tests
 
                 var refused = Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
                 Assert.Equal(SaveRefused, refused.Message);
-                Assert.Equal(0, Count("SELECT COUNT(*) FROM Materials WHERE Name = 'R2Material'"));
+                Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM Materials WHERE Name = @p0", "R2Material"));
 
                 sheet.Material = material;
                 Assert.Equal(string.Empty, Error(sheet));
@@ -158,7 +135,7 @@ namespace ModuleDataModel.Tests
                 Assert.NotEmpty(((IDataErrorInfo)material)["Density"]);
                 Assert.Equal(((IDataErrorInfo)material)["Density"], Error(material));
                 Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
-                Assert.Equal(0, Count("SELECT COUNT(*) FROM Sheets WHERE Name = 'R2Sheet'"));
+                Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM Sheets WHERE Name = @p0", "R2Sheet"));
 
                 material.Density = 2.7;
                 Assert.Equal(string.Empty, Error(material));
@@ -173,8 +150,8 @@ namespace ModuleDataModel.Tests
                 Assert.Equal(string.Empty, Error(machine));
                 repository.SaveChanges();
                 Assert.Equal(1, changes);
-                Assert.Equal(1, Count("SELECT COUNT(*) FROM Sheets WHERE Name = 'R2Sheet' AND Thickness = 1.5"));
-                Assert.Equal(1, Count("SELECT COUNT(*) FROM Machines WHERE Name = 'R2Machine' AND ToolListId = @p0", toolList.Id));
+                Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Sheets WHERE Name = @p0 AND Thickness = @p1", "R2Sheet", 1.5));
+                Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Machines WHERE Name = @p0 AND ToolListId = @p1", "R2Machine", toolList.Id));
             }
             finally
             {
@@ -211,15 +188,15 @@ namespace ModuleDataModel.Tests
             Assert.Equal(new[] { material }, deleted);
             repository.SaveChanges();
 
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM Materials WHERE Id = @p0", material.Id));
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM Sheets WHERE Id = @p0", sheet.Id));
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM MachineBendings WHERE Id = @p0", machineBending.Id));
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM MachineBendingShortenings WHERE MachineBendingId = @p0", machineBending.Id));
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolGroupBendings WHERE Id = @p0", groupBending.Id));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM Materials WHERE Id = @p0", material.Id));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM Sheets WHERE Id = @p0", sheet.Id));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM MachineBendings WHERE Id = @p0", machineBending.Id));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM MachineBendingShortenings WHERE MachineBendingId = @p0", machineBending.Id));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM ToolGroupBendings WHERE Id = @p0", groupBending.Id));
             Assert.Empty(repository.GetSheets("R3Sheet"));
             Assert.Empty(machine.MachineBendings);
             Assert.Single(repository.GetMachines("R3Machine"));
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0", die.Id));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0", die.Id));
             Assert.Empty(machine.ToolList.ToolDies);
             Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
 
@@ -228,7 +205,7 @@ namespace ModuleDataModel.Tests
             repository.Remove(general);
             repository.SaveChanges();
             Assert.Empty(deletedFormulas);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM Formularies WHERE Id = @p0", general.Id));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Formularies WHERE Id = @p0", general.Id));
         }
 
         [Fact]
@@ -288,8 +265,8 @@ namespace ModuleDataModel.Tests
             Assert.Contains(machine.ToolList, die.ToolLists);
             repository.SaveChanges();
             var listId = machine.ToolList.Id;
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0 AND ToolListId = @p1", die.Id, listId));
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM ToolPistonToolListCombinations WHERE ToolPistonId = @p0 AND ToolListId = @p1", piston.Id, listId));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0 AND ToolListId = @p1", die.Id, listId));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM ToolPistonToolListCombinations WHERE ToolPistonId = @p0 AND ToolListId = @p1", piston.Id, listId));
 
             repository.RecreateInMemory();
             machine = repository.GetMachines("R5Machine").Single();
@@ -299,11 +276,11 @@ namespace ModuleDataModel.Tests
 
             machine.ToolList.ToolDies.Remove(machine.ToolList.ToolDies.Single());
             repository.SaveChanges();
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolListId = @p0", listId));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolListId = @p0", listId));
             Assert.Equal(MachineBendType.Type1, machine.MachineBendType);
             machine.ToolList.ToolPistons.Remove(machine.ToolList.ToolPistons.Single());
             repository.SaveChanges();
-            Assert.Equal(0, Count("SELECT COUNT(*) FROM ToolPistonToolListCombinations WHERE ToolListId = @p0", listId));
+            Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM ToolPistonToolListCombinations WHERE ToolListId = @p0", listId));
             Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
             Assert.Single(repository.GetToolDies("R5Die"));
         }
@@ -334,7 +311,7 @@ namespace ModuleDataModel.Tests
                 repository.AutoDetectChangesEnabled = true;
             }
 
-            Assert.Equal(2L, Scalar("SELECT Density FROM Materials WHERE Id = @p0", material.Id));
+            Assert.Equal(2L, fixture.Scalar("SELECT Density FROM Materials WHERE Id = @p0", material.Id));
             repository.RecreateInMemory();
             var loaded = repository.LoadEntity(material);
             Assert.NotSame(material, loaded);
@@ -350,12 +327,12 @@ namespace ModuleDataModel.Tests
             {
                 Assert.True(repository.DoTransaction(() => { NewMaterial("R6Committed"); return true; }));
                 Assert.False(repository.HasChanges(repository.GetMaterials("R6Committed").Single()));
-                Assert.Equal(1, Count("SELECT COUNT(*) FROM Materials WHERE Name = 'R6Committed'"));
+                Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Materials WHERE Name = @p0", "R6Committed"));
 
                 Assert.False(repository.DoTransaction(() => { NewMaterial("R6False"); repository.SaveChanges(); return false; }));
                 Assert.False(repository.DoTransaction(() => { NewMaterial("R6Thrown"); repository.SaveChanges(); throw new InvalidOperationException(); }));
                 Assert.False(repository.DoTransaction(() => { repository.Add(repository.CreateSheet("R6Invalid", 1)); return true; }));
-                Assert.Equal(0, Count("SELECT COUNT(*) FROM Materials WHERE Name IN ('R6False', 'R6Thrown')"));
+                Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM Materials WHERE Name IN (@p0, @p1)", "R6False", "R6Thrown"));
             }
             finally
             {
@@ -419,7 +396,7 @@ namespace ModuleDataModel.Tests
             {
                 Assert.True(repository.GetOptions().TryAssignPasswordOptions(true, "secret"));
                 repository.SaveChanges();
-                var stored = (string)Scalar("SELECT Password FROM Options");
+                var stored = (string)fixture.Scalar("SELECT Password FROM Options");
                 Assert.False(string.IsNullOrEmpty(stored));
                 Assert.DoesNotContain("secret", stored);
 
@@ -445,7 +422,7 @@ namespace ModuleDataModel.Tests
 
             Assert.Equal(string.Empty, repository.GetOptions().Password);
             Assert.False(repository.GetOptions().UsingPassword);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM Options WHERE UsingPassword = 0"));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options WHERE UsingPassword = @p0", false));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
@@ -17,23 +16,13 @@ namespace ModuleDataModel.Tests
             this.fixture = fixture;
         }
 
-        internal static long Count(DatabaseFixture fixture, string sql)
-        {
-            using (var connection = new SQLiteConnection("Data Source=" + fixture.DatabaseFile))
-            using (var command = new SQLiteCommand(sql, connection))
-            {
-                connection.Open();
-                return (long)command.ExecuteScalar();
-            }
-        }
-
         [Fact]
         public void FirstStartCreatesFolderAndDatabaseWithOptionsAndBuiltInAttributes()
         {
             Assert.False(fixture.FolderExistedBeforeStart);
             Assert.True(File.Exists(fixture.DatabaseFile));
-            Assert.Equal(1, Count(fixture, "SELECT COUNT(*) FROM Options"));
-            Assert.Equal(3, Count(fixture, "SELECT COUNT(*) FROM AttributeDefinitions WHERE MelradexAttributeDefinitionType IN (1, 2, 3)"));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options"));
+            Assert.Equal(3, fixture.Count("SELECT COUNT(*) FROM AttributeDefinitions WHERE MelradexAttributeDefinitionType IN (@p0, @p1, @p2)", 1, 2, 3));
             Assert.NotNull(fixture.Repository.GetOptions());
             foreach (var type in new[] { MelradexAttributeDefinitionType.Coating, MelradexAttributeDefinitionType.FoilType, MelradexAttributeDefinitionType.IsGraphicalSurfaceScratchfree })
             {
@@ -48,7 +37,7 @@ namespace ModuleDataModel.Tests
             var saved = repository.CreateMaterial("StartSaved");
             repository.Add(saved);
             repository.SaveChanges();
-            var history = Count(fixture, "SELECT COUNT(*) FROM __MigrationHistory");
+            var history = fixture.Count("SELECT COUNT(*) FROM __MigrationHistory");
 
             repository.Add(repository.CreateMaterial("StartUnsaved"));
             repository.RecreateInMemory();
@@ -56,8 +45,8 @@ namespace ModuleDataModel.Tests
             Assert.Single(repository.GetMaterials("StartSaved"));
             Assert.Single(fixture.SheetMetalInterface.GetMaterials("StartSaved"));
             Assert.Empty(repository.GetMaterials("StartUnsaved"));
-            Assert.Equal(history, Count(fixture, "SELECT COUNT(*) FROM __MigrationHistory"));
-            Assert.Equal(1, Count(fixture, "SELECT COUNT(*) FROM Options"));
+            Assert.Equal(history, fixture.Count("SELECT COUNT(*) FROM __MigrationHistory"));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options"));
         }
 
         [Fact]
@@ -73,7 +62,7 @@ namespace ModuleDataModel.Tests
             Assert.Empty(repository.GetMaterials("StartBeforeRebuild"));
             Assert.Equal("secret", repository.GetOptions().Password);
             Assert.True(repository.GetOptions().UsingPassword);
-            Assert.Equal(1, Count(fixture, "SELECT COUNT(*) FROM Options"));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options"));
             Assert.NotNull(repository.GetAttributeDefinition(MelradexAttributeDefinitionType.Coating));
             Assert.True(fixture.Repository.GetOptions().TryAssignPasswordOptions(false, string.Empty));
             repository.SaveChanges();
