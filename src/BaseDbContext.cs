@@ -1215,6 +1215,14 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>Bleche.</returns>
         public ICollection<ISheet> GetSheets(string materialName, double? thickness, double? linearEps, Coating? coating, FoilType? foilType, bool? isScratchFree, UnitSystemFlags unitSystem)
         {
+            return this.GetSheets(materialName, thickness, linearEps, coating, foilType, isScratchFree, unitSystem, sheet => true);
+        }
+
+        /// <summary>
+        /// As GetSheets, with the sheet filter applied before the closest thickness is chosen.
+        /// </summary>
+        private ICollection<ISheet> GetSheets(string materialName, double? thickness, double? linearEps, Coating? coating, FoilType? foilType, bool? isScratchFree, UnitSystemFlags unitSystem, Func<Sheet, bool> sheetFilter)
+        {
             IEnumerable<Sheet> filteredCollection;
 
             var coatingDefinition = this.GetAttributeDefinition(MelradexAttributeDefinitionType.Coating);
@@ -1232,7 +1240,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                         sheet =>
                         {
 
-                            if (string.IsNullOrEmpty(materialName) || (sheet.Material != null && string.Equals(sheet.Material.Name, materialName, StringComparison.CurrentCulture)))
+                            if (sheetFilter(sheet) && (string.IsNullOrEmpty(materialName) || (sheet.Material != null && string.Equals(sheet.Material.Name, materialName, StringComparison.CurrentCulture))))
                             {
                                 if (thickness != null)
                                 {
@@ -1303,12 +1311,11 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         public ICollection<ISheet> GetSheetsByImportedOldMelradexMaterialName(string importedOldMelradexMaterialName, double? thickness, double? linearEps, UnitSystemFlags unitSystem)
         {
             return
-                this.GetSheets(null, thickness, linearEps, null, null, null, unitSystem)
-                    .Where(
+                this.GetSheets(null, thickness, linearEps, null, null, null, unitSystem,
                         sheet =>
                         {
                             return string.IsNullOrEmpty(importedOldMelradexMaterialName) || string.Equals(sheet.ImportedOldMelradexMaterialName, importedOldMelradexMaterialName, StringComparison.CurrentCulture);
-                        }).ToList();
+                        });
         }
 
         /// <summary>
@@ -1452,8 +1459,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 var foundTools = tools.Where(tool => string.Equals(tool.Name, toolName, StringComparison.CurrentCulture)).ToList<IToolPiston>();
                 foreach (var tool in foundTools)
                 {
-                    // A tool without a group adds a null entry to the result.
-                    if (!groups.Contains(tool.ToolPistonGroup))
+                    if (tool.ToolPistonGroup != null && !groups.Contains(tool.ToolPistonGroup))
                     {
                         groups.Add(tool.ToolPistonGroup);
                     }
@@ -1493,7 +1499,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 var foundTools = tools.Where(tool => string.Equals(tool.Name, toolName, StringComparison.CurrentCulture)).ToList<IToolDie>();
                 foreach (var tool in foundTools)
                 {
-                    if (!groups.Contains(tool.ToolDieGroup))
+                    if (tool.ToolDieGroup != null && !groups.Contains(tool.ToolDieGroup))
                     {
                         groups.Add(tool.ToolDieGroup);
                     }
@@ -1695,8 +1701,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 {
                     var radiusDeviation = Math.Abs(radius - targetRadius);
                     // A clearly better deviation (smaller by more than eps) replaces all results;
-                    // one within eps of the best is added as an equal candidate. Example: eps
-                    // 0.01, best 0.50, new 0.505 is added, new 0.48 replaces.
+                    // one within eps of the best is added as an equal candidate, and lowers the
+                    // best when it is closer. Example: eps 0.01, best 0.50, new 0.505 is added,
+                    // new 0.48 replaces.
                     if (radiusDeviation < minRadiusDeviation - linearEps)
                     {
                         results.Clear();
@@ -1706,6 +1713,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                     else if (radiusDeviation < minRadiusDeviation + linearEps)
                     {
                         results.Add(formulary);
+                        minRadiusDeviation = Math.Min(minRadiusDeviation, radiusDeviation);
                     }
                 }
             }

@@ -431,6 +431,13 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
             // replaced while the first instance is being set up.
             lock (syncRoot)
             {
+                // After Dispose there is no context; a new one over the same database takes its
+                // place first.
+                if (baseDbContext == null)
+                {
+                    baseDbContext = LocalContext.LocalContext.Instance;
+                }
+
                 Options currentOptions = null;
                 Options savedOptions = null;
 

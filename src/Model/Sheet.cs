@@ -129,6 +129,11 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             // Material is still null at this point, so every new sheet starts with the
             // missing-material error until a material is assigned.
             CheckMaterial();
+
+            // Likewise the thickness is still 0, so every new sheet starts with the thickness
+            // error until a positive thickness is set.
+            CheckHelper.CheckValueIsPositive(this.thickness, out var thicknessError);
+            DataErrorInfoBehavior.SetError(() => Thickness, thicknessError);
         }
 
         #endregion

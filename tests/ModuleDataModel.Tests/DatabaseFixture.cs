@@ -18,14 +18,11 @@ namespace ModuleDataModel.Tests
         public DatabaseFixture()
         {
             Folder = Path.Combine(Path.GetTempPath(), "ModuleDataModel.Tests", Guid.NewGuid().ToString("N"));
-            FolderExistedBeforeStart = Directory.Exists(Folder);
             Container = HostBootstrapper.Start(Folder);
             Repository = Container.Resolve<IRepository>("LocalContext");
         }
 
         public string Folder { get; }
-
-        public bool FolderExistedBeforeStart { get; }
 
         public string DatabaseFile => Path.Combine(Folder, "DataModel.sdf");
 

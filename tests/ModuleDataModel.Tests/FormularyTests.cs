@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
+using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Events;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
 using Unity;
 using Xunit;
@@ -197,8 +199,11 @@ namespace ModuleDataModel.Tests
             Assert.False(general.TryAssignToToolGroupCombination(material, Repository.CreateToolPistonGroup("F6GeneralPunches"), Repository.CreateToolDieGroup("F6GeneralDies"), UnitSystemFlags.None, out message));
             Assert.Equal("Die Ober- und die Unterwerkzeuggruppe können dieser Formel nicht zugewiesen werden.", message);
             Assert.Equal(FormularyAssignment.General, general.Assignment);
+            var deleted = new List<IFormulary>();
+            fixture.Events.GetEvent<ItemDeletedEvent<IFormulary>>().Subscribe(deleted.Add);
             Repository.Remove(general);
             Repository.SaveChanges();
+            Assert.Empty(deleted);
 
             Repository.RecreateInMemory();
             var reopened = Repository.CreateGeneralFormulary();
@@ -284,16 +289,19 @@ namespace ModuleDataModel.Tests
             }
 
             MachineFormula("F6BestFar", "thickness");
+            var near = MachineFormula("F6BestNear", "thickness * 1.5 + 0.15");
             var best = MachineFormula("F6BestExact", "thickness * inclusiveAngle / 60");
             MachineFormula("F6BestFails", "radius");
             var combination = Added(Repository.CreateToolGroupCombinationFormulary(material, Added(Repository.CreateToolPistonGroup("F6BestPunches")), Added(Repository.CreateToolDieGroup("F6BestDies"))));
-            combination.ProductionRadius = "thickness * 1.5 + 0.05";
+            combination.ProductionRadius = "thickness * 1.5 + 0.3";
             Added(Repository.CreateMaterialFormulary(material)).ProductionRadius = "3";
             Repository.SaveChanges();
 
-            var found = Queries.GetBestProductionRadiusFormulas("F6Best", 2, 90, 3, 0.1, UnitSystemFlags.Metric, out var deviation);
+            // The exact one, within eps of the near one, lowers the deviation, so the combination
+            // (0.3 off) is no longer within eps of the best.
+            var found = Queries.GetBestProductionRadiusFormulas("F6Best", 2, 90, 3, 0.2, UnitSystemFlags.Metric, out var deviation);
 
-            Assert.Equal(new[] { best, combination }, found);
+            Assert.Equal(new[] { near, best }, found);
             Assert.Equal(0, deviation, 9);
         }
     }

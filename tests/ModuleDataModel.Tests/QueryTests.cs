@@ -99,6 +99,8 @@ namespace ModuleDataModel.Tests
             pistonGroup.ToolPistons.Add(piston);
             repository.Add(pistonGroup);
             repository.Add(piston);
+            repository.Add(repository.CreateToolDie("Q5CLooseDie"));
+            repository.Add(repository.CreateToolPiston("Q5CLoosePiston"));
             var formerUnitSystem = repository.AllowedUnitSystem;
             var formerMaterial = fixture.SheetMetalInterface.GetDefaultMaterial();
             var formerMachine = fixture.SheetMetalInterface.GetDefaultMachine();
@@ -125,6 +127,9 @@ namespace ModuleDataModel.Tests
                 Assert.Equal("Q5CDieGroup", query.GetToolDieGroups("Q5CDie", false).Single().Name);
                 Assert.Equal("Q5CPistonGroup", query.GetToolPistonGroups("Q5CPiston", false).Single().Name);
                 Assert.Empty(query.GetToolDieGroups("Q5CDie", true));
+                // A tool without a group has no group to find.
+                Assert.Empty(query.GetToolDieGroups("Q5CLooseDie", false));
+                Assert.Empty(query.GetToolPistonGroups("Q5CLoosePiston", false));
 
                 // GetSheets() keeps only the sheets of the unit system the repository allows.
                 repository.AllowedUnitSystem = UnitSystemFlags.Metric;
@@ -176,6 +181,11 @@ namespace ModuleDataModel.Tests
             first.CadMaterialNames = new[] { "Q5ECad", "Q5Shared" };
             second.CadMaterialNames = new[] { "Q5Shared" };
             first.Sheets.Single(sheet => sheet.Thickness == 2).ImportedOldMelradexMaterialName = "Q5EOld";
+            foreach (var sheet in AddMaterial("Q5H", 1.25, 2).Sheets)
+            {
+                sheet.ImportedOldMelradexMaterialName = "Q5HOld";
+            }
+
             repository.SaveChanges();
             repository.RecreateInMemory();
 
@@ -185,6 +195,9 @@ namespace ModuleDataModel.Tests
             Assert.Equal(new[] { "Q5ESheet1", "Q5FSheet1.5" }, Names(query.GetSheetsByCadMaterialName("Q5Shared", 1.2, 1, UnitSystemFlags.None)));
             Assert.Equal(new[] { "Q5ESheet2" }, Names(query.GetSheetsByImportedOldMelradexMaterialName("Q5EOld", null, null, UnitSystemFlags.None)));
             Assert.Empty(query.GetSheetsByImportedOldMelradexMaterialName("Q5EOld", 1, 0.5, UnitSystemFlags.None));
+            // The closest of the sheets with that name, though Q5FSheet1.5 of another name is closer.
+            Assert.Equal(new[] { "Q5HSheet1.25" }, Names(query.GetSheetsByImportedOldMelradexMaterialName("Q5HOld", 1.4, 0.5, UnitSystemFlags.None)));
+            Assert.Equal(new[] { "Q5HSheet2" }, Names(query.GetSheetsByImportedOldMelradexMaterialName("Q5HOld", 2.0, 0.5, UnitSystemFlags.None)));
         }
 
         [Fact]

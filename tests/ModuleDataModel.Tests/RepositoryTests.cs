@@ -112,22 +112,21 @@ namespace ModuleDataModel.Tests
             try
             {
                 var material = NewMaterial("R2Material");
-                var sheet = Repository.CreateSheet("R2Sheet", 1);
+                var sheet = Repository.CreateSheet("R2Sheet", 0);
                 repository.Add(sheet);
-                var materialError = ((IDataErrorInfo)sheet)["Material"];
-                Assert.Equal("Werkstoffverweis darf nicht leer sein!", materialError);
-                Assert.Equal(materialError, Error(sheet));
+                Assert.Equal("Werkstoffverweis darf nicht leer sein!", ((IDataErrorInfo)sheet)["Material"]);
+                Assert.Equal("Der Wert muss größer als 0 sein.", ((IDataErrorInfo)sheet)["Thickness"]);
 
                 var refused = Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
                 Assert.Equal(SaveRefused, refused.Message);
                 Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM Materials WHERE Name = @p0", "R2Material"));
 
                 sheet.Material = material;
-                Assert.Equal(string.Empty, Error(sheet));
-                sheet.Thickness = 0;
-                Assert.NotEmpty(((IDataErrorInfo)sheet)["Thickness"]);
                 Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
+                sheet.Thickness = 1;
+                Assert.Equal(string.Empty, Error(sheet));
                 sheet.Thickness = -1;
+                Assert.NotEmpty(((IDataErrorInfo)sheet)["Thickness"]);
                 Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
 
                 sheet.Thickness = 1.5;
@@ -152,6 +151,8 @@ namespace ModuleDataModel.Tests
                 Assert.Equal(1, changes);
                 Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Sheets WHERE Name = @p0 AND Thickness = @p1", "R2Sheet", 1.5));
                 Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Machines WHERE Name = @p0 AND ToolListId = @p1", "R2Machine", toolList.Id));
+                repository.RecreateInMemory();
+                Assert.Equal(string.Empty, Error(repository.GetSheets("R2Sheet").Single()));
             }
             finally
             {
@@ -160,7 +161,7 @@ namespace ModuleDataModel.Tests
         }
 
         [Fact]
-        public void RemoveDeletesWithTheModelsCascadesButNeverTheGeneralFormula()
+        public void RemoveDeletesWithTheModelsCascades()
         {
             var repository = Repository;
             var deleted = new List<IMaterial>();
@@ -175,12 +176,6 @@ namespace ModuleDataModel.Tests
             var groupBending = Added(repository, repository.CreateToolGroupBending(dieGroup, pistonGroup, sheet));
             var die = Added(repository, repository.CreateToolDie("R3Die"));
             machine.ToolList.ToolDies.Add(die);
-            var general = repository.CreateGeneralFormulary();
-            if (general.Id == 0)
-            {
-                repository.Add(general);
-            }
-
             repository.SaveChanges();
 
             repository.Remove(material);
@@ -199,13 +194,6 @@ namespace ModuleDataModel.Tests
             Assert.Equal(0, fixture.Count("SELECT COUNT(*) FROM ToolDieToolListCombinations WHERE ToolDieId = @p0", die.Id));
             Assert.Empty(machine.ToolList.ToolDies);
             Assert.Equal(MachineBendType.Type2, machine.MachineBendType);
-
-            var deletedFormulas = new List<IFormulary>();
-            fixture.Events.GetEvent<ItemDeletedEvent<IFormulary>>().Subscribe(deletedFormulas.Add);
-            repository.Remove(general);
-            repository.SaveChanges();
-            Assert.Empty(deletedFormulas);
-            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Formularies WHERE Id = @p0", general.Id));
         }
 
         [Fact]

@@ -19,7 +19,6 @@ namespace ModuleDataModel.Tests
         [Fact]
         public void FirstStartCreatesFolderAndDatabaseWithOptionsAndBuiltInAttributes()
         {
-            Assert.False(fixture.FolderExistedBeforeStart);
             Assert.True(File.Exists(fixture.DatabaseFile));
             Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options"));
             Assert.Equal(3, fixture.Count("SELECT COUNT(*) FROM AttributeDefinitions WHERE MelradexAttributeDefinitionType IN (@p0, @p1, @p2)", 1, 2, 3));
@@ -46,6 +45,25 @@ namespace ModuleDataModel.Tests
             Assert.Single(fixture.SheetMetalInterface.GetMaterials("StartSaved"));
             Assert.Empty(repository.GetMaterials("StartUnsaved"));
             Assert.Equal(history, fixture.Count("SELECT COUNT(*) FROM __MigrationHistory"));
+            Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options"));
+        }
+
+        [Fact]
+        public void RecreateAfterDisposeRestoresTheRepository()
+        {
+            var repository = fixture.Repository;
+            repository.Add(repository.CreateMaterial("StartBeforeDispose"));
+            repository.SaveChanges();
+
+            repository.Dispose();
+            repository.RecreateInMemory();
+            Assert.Single(repository.GetMaterials("StartBeforeDispose"));
+            Assert.Single(fixture.SheetMetalInterface.GetMaterials("StartBeforeDispose"));
+
+            repository.Dispose();
+            repository.RecreateRepository();
+            Assert.Empty(repository.GetMaterials("StartBeforeDispose"));
+            Assert.NotNull(repository.GetOptions());
             Assert.Equal(1, fixture.Count("SELECT COUNT(*) FROM Options"));
         }
 

@@ -100,24 +100,5 @@ namespace ModuleDataModel.Tests
             Assert.Null(pair.GetToolPair(sheet, null));
             Repository.SaveChanges();
         }
-
-        [Fact]
-        public void GroupsAreFoundByTheirOwnNameOrThroughOneOfTheirTools()
-        {
-            BendingTests.AddGroups(Repository, "Q7Job6");
-            Repository.SaveChanges();
-            Repository.RecreateInMemory();
-
-            var tools = Repository.GetTools().Select(tool => tool.Name).ToList();
-            Assert.Contains("Q7Job6Piston", tools);
-            Assert.Contains("Q7Job6Die", tools);
-            var data = fixture.SheetMetalInterface;
-            Assert.Equal("Q7Job6PistonGroup", data.GetToolPistonGroups("Q7Job6Piston", false).Single().Name);
-            Assert.Equal("Q7Job6DieGroup", data.GetToolDieGroups("Q7Job6Die", false).Single().Name);
-            Assert.Empty(data.GetToolPistonGroups("Q7Job6Piston", true));
-            Assert.Empty(Repository.GetToolDieGroups("Q7Job6Die"));
-            Assert.Single(Repository.GetToolPistonGroups("Q7Job6PistonGroup"));
-            Assert.Single(data.GetToolDieGroups("Q7Job6DieGroup", false));
-        }
     }
 }
