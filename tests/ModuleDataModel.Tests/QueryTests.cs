@@ -120,6 +120,9 @@ namespace ModuleDataModel.Tests
                 Assert.Empty(query.GetMaterials("q5cmat"));
                 Assert.Contains(query.GetMaterials(string.Empty), item => item.Name == "Q5CMat");
                 Assert.Single(query.GetMachines("Q5CMachine"));
+                var tools = repository.GetTools().Select(tool => tool.Name).ToList();
+                Assert.Contains("Q5CPiston", tools);
+                Assert.Contains("Q5CDie", tools);
                 Assert.Equal("Q5CDieGroup", query.GetToolDies("Q5CDie").Single().ToolDieGroup.Name);
                 Assert.Equal("Q5CPistonGroup", query.GetToolPistons("Q5CPiston").Single().ToolPistonGroup.Name);
                 Assert.Single(query.GetToolDieGroups("Q5CDieGroup"));
