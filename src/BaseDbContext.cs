@@ -305,6 +305,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                     return generalFormularies.First();
                 }
 
+                this.noSingleGeneralFormularyError = string.Empty;
                 if (count == 1)
                 {
                     return generalFormularies.First();
@@ -971,18 +972,18 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// </summary>
         /// <typeparam name="TEntity">A type that inherits from ISheetMetalData.</typeparam>
         /// <param name="sheetMetalObject">Objekt, das gelöscht wird.</param>
+        /// <exception cref="System.InvalidOperationException">The general formulary cannot be removed.</exception>
         public virtual void Remove<TEntity>(TEntity sheetMetalObject)
             where TEntity : class, ISheetMetalData
         {
-            // The general formula is never removed; the call returns without removing it or
+            // The general formula is never removed; the call throws without removing it or
             // raising an event.
             if (sheetMetalObject is Formulary)
             {
                 var item = sheetMetalObject as Formulary;
                 if (item.Assignment == FormularyAssignment.General)
                 {
-                    this.Localization.GetLocalizedMelradexMessage(60541, ("The general formula cannot be removed!"));
-                    return;
+                    throw new InvalidOperationException(this.Localization.GetLocalizedMelradexMessage(60541, ("The general formula cannot be removed!")));
                 }
             }
 

@@ -203,7 +203,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         {
             errorMessage = string.Empty;
             byte[] newSerializedObject;
-            BinarySerializer.GetSerializedValue(value, out newSerializedObject, out errorMessage);
+            // A value that cannot be serialized leaves the stored bytes as they are and keeps the
+            // error message.
+            if (!BinarySerializer.GetSerializedValue(value, out newSerializedObject, out errorMessage))
+            {
+                return;
+            }
             // Equal bytes mean nothing changes and no notification is raised.
             if (BinarySerializer.AreValuesEqual(SerializedByteStream, newSerializedObject))
             {

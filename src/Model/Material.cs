@@ -185,11 +185,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             set
             {
                 // Replaces the whole set; null leaves it empty, and duplicate names collapse into
-                // one.
+                // one. The names are read before the set is cleared, since they may come from it.
+                var names = value?.ToList();
                 this.cadMaterialNameHashSet.Clear();
-                if (value != null)
+                if (names != null)
                 {
-                    foreach (var name in value)
+                    foreach (var name in names)
                     {
                         this.cadMaterialNameHashSet.Add(name);
                     }

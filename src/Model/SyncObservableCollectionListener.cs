@@ -113,9 +113,15 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                     // The handler is detached from the target while mirroring the change.
                     // Otherwise the target's own change event would sync straight back and loop.
                     toSyncCollection.CollectionChanged -= collectionHandler;
+                    // Items go to the source's index, so both collections keep one order.
+                    var index = e.NewStartingIndex;
                     foreach (T item in e.NewItems)
                     {
-                        toSyncCollection.Add(item);
+                        if (index < 0 || index > toSyncCollection.Count)
+                        {
+                            index = toSyncCollection.Count;
+                        }
+                        toSyncCollection.Insert(index++, item);
                         Action<TInterface> tmpAddAction = null;
                         if (addActionWeakReference != null && addActionWeakReference.TryGetTarget(out tmpAddAction))
                         {
@@ -164,9 +170,13 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                     toSyncCollection.CollectionChanged += collectionHandler;
                     break;
 
-                // Replace and Move are not mirrored, so the two collections can drift apart after
-                // them.
+                // A Replace is mirrored as a Remove of the old items and an Add of the new ones.
                 case NotifyCollectionChangedAction.Replace:
+                    SyncCollection(toSyncCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems, e.OldStartingIndex));
+                    SyncCollection(toSyncCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems, e.NewStartingIndex));
+                    break;
+
+                // Move is not mirrored, so the order of the two collections can differ after it.
                 case NotifyCollectionChangedAction.Move:
                 default:
                     break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Linq.Expressions;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Behaviors;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
@@ -213,8 +214,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             // UpdateToolLists, which would in turn edit iToolLists and loop back into this method.
             this.toolDieToolListCombinations.CollectionChanged -= toolDieToolListCombinationsCollectionHandler;
 
-            // Only Add and Remove are mirrored; Replace, Move and Reset leave the combinations as
-            // they were, so clearing iToolLists does not remove any combination.
+            // A Replace is mirrored as a Remove followed by an Add, and a Reset (Clear) removes
+            // every combination; a Move changes nothing.
             switch (e.Action)
             {
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
@@ -237,6 +238,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                     break;
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
+                case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
 
                     foreach (IToolList toolList in e.OldItems)
                     {
@@ -262,6 +264,18 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                             }
                         }
                     }
+                    if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
+                    {
+                        goto case System.Collections.Specialized.NotifyCollectionChangedAction.Add;
+                    }
+                    break;
+
+                case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
+                    foreach (ToolDieToolListCombination combination in toolDieToolListCombinations.ToList())
+                    {
+                        combination.Update(null, null);
+                        Repository.Remove(combination);
+                    }
                     break;
             }
 
@@ -280,8 +294,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 
             var combinationItems = iToolLists;
 
-            // As in the other handler, only Add and Remove are mirrored; other actions change
-            // nothing in iToolLists.
+            // Only Add and Remove are mirrored here; other actions change nothing in iToolLists.
             switch (e.Action)
             {
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:

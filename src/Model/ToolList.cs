@@ -174,8 +174,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
         }
 
         /// <summary>
-        /// Mirrors ToolDies edits into combination records. Only Add and Remove are handled;
-        /// Replace, Move and Reset leave the combinations unchanged.
+        /// Mirrors ToolDies edits into combination records. A Replace is a Remove followed by an
+        /// Add, a Reset (Clear) removes every combination, and a Move changes nothing.
         /// </summary>
         void UpdateToolDieToolListCombinations(object sender, NotifyCollectionChangedEventArgs e) {
             iToolDies.CollectionChanged -= iToolDiesCollectionHandler;
@@ -196,6 +196,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Replace:
                     foreach (var iToolDie in e.OldItems) {
                         var currentToolDie = iToolDie as ToolDie;
                         // Only the first combination for the die is removed, so removing a die
@@ -211,6 +212,16 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
                             Repository.Remove(currentCombination);
                             break;
                         }
+                    }
+                    if (e.Action == NotifyCollectionChangedAction.Replace) {
+                        goto case NotifyCollectionChangedAction.Add;
+                    }
+                    break;
+
+                case NotifyCollectionChangedAction.Reset:
+                    foreach (var currentCombination in toolDieToolListCombinations.ToList()) {
+                        currentCombination.Update(null, null);
+                        Repository.Remove(currentCombination);
                     }
                     break;
             }
@@ -248,8 +259,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
         }
 
         /// <summary>
-        /// Same rules as the die handler: only Add and Remove are mirrored, and one combination per
-        /// removed piston.
+        /// Same rules as the die handler: one combination per removed piston, a Replace is a
+        /// Remove followed by an Add, and a Reset removes every combination.
         /// </summary>
         void UpdateToolPistonToolListCombinations(object sender, NotifyCollectionChangedEventArgs e) {
             iToolPistons.CollectionChanged -= iToolPistonsCollectionHandler;
@@ -266,6 +277,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Replace:
                     foreach (var iToolPiston in e.OldItems) {
                         var currentToolPiston = iToolPiston as ToolPiston;
                         for (var i = 0; i < toolPistonToolListCombinations.Count; i++) {
@@ -277,6 +289,16 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
                             Repository.Remove(currentCombination);
                             break;
                         }
+                    }
+                    if (e.Action == NotifyCollectionChangedAction.Replace) {
+                        goto case NotifyCollectionChangedAction.Add;
+                    }
+                    break;
+
+                case NotifyCollectionChangedAction.Reset:
+                    foreach (var currentCombination in toolPistonToolListCombinations.ToList()) {
+                        currentCombination.Update(null, null);
+                        Repository.Remove(currentCombination);
                     }
                     break;
             }

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Entity;
+using System.Linq;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Constants;
 using Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces;
 
@@ -230,6 +231,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 
                     break;
                 case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Replace:
                     foreach (IToolList item in e.OldItems)
                     {
                         // Gives null when the item is an IToolList that is not a ToolList. Such an
@@ -253,6 +255,18 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                             }
                         }
                     }
+                    if (e.Action == NotifyCollectionChangedAction.Replace)
+                    {
+                        goto case NotifyCollectionChangedAction.Add;
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    // Clear gives no old items; the list is empty, so every combination goes.
+                    foreach (ToolPistonToolListCombination currentToolPistonToolListCombination in toolPistonToolListCombinations.ToList())
+                    {
+                        currentToolPistonToolListCombination.Update(null, null);
+                        Repository.Remove<ToolPistonToolListCombination>(currentToolPistonToolListCombination);
+                    }
                     break;
             }
 
@@ -265,7 +279,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         /// <summary>
         /// Reverse direction: a combination added or removed, for example by Entity Framework
         /// loading, is reflected in the tool list collection. Replace, Move and Reset are ignored
-        /// here and in UpdateToolPistonToolListCombinations.
+        /// here.
         /// </summary>
         private void UpdateToolLists(object sender, NotifyCollectionChangedEventArgs e)
         {

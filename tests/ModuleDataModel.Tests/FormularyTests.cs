@@ -201,7 +201,7 @@ namespace ModuleDataModel.Tests
             Assert.Equal(FormularyAssignment.General, general.Assignment);
             var deleted = new List<IFormulary>();
             fixture.Events.GetEvent<ItemDeletedEvent<IFormulary>>().Subscribe(deleted.Add);
-            Repository.Remove(general);
+            Assert.Equal("The general formula cannot be removed!", Assert.Throws<InvalidOperationException>(() => Repository.Remove(general)).Message);
             Repository.SaveChanges();
             Assert.Empty(deleted);
 

@@ -91,7 +91,9 @@ namespace ModuleDataModel.Tests
             repository.Add(machine);
             var dieGroup = repository.CreateToolDieGroup("Q5CDieGroup");
             var die = repository.CreateToolDie("Q5CDie");
-            dieGroup.ToolDies.Add(die);
+            var looseDie = repository.CreateToolDie("Q5CLooseDie");
+            dieGroup.ToolDies.Add(looseDie);
+            dieGroup.ToolDies[0] = die;
             repository.Add(dieGroup);
             repository.Add(die);
             var pistonGroup = repository.CreateToolPistonGroup("Q5CPistonGroup");
@@ -99,7 +101,7 @@ namespace ModuleDataModel.Tests
             pistonGroup.ToolPistons.Add(piston);
             repository.Add(pistonGroup);
             repository.Add(piston);
-            repository.Add(repository.CreateToolDie("Q5CLooseDie"));
+            repository.Add(looseDie);
             repository.Add(repository.CreateToolPiston("Q5CLoosePiston"));
             var formerUnitSystem = repository.AllowedUnitSystem;
             var formerMaterial = fixture.SheetMetalInterface.GetDefaultMaterial();
@@ -182,6 +184,7 @@ namespace ModuleDataModel.Tests
             var first = AddMaterial("Q5E", 1, 2);
             var second = AddMaterial("Q5F", 1.5);
             first.CadMaterialNames = new[] { "Q5ECad", "Q5Shared" };
+            first.CadMaterialNames = first.CadMaterialNames.Where(name => name.StartsWith("Q5"));
             second.CadMaterialNames = new[] { "Q5Shared" };
             first.Sheets.Single(sheet => sheet.Thickness == 2).ImportedOldMelradexMaterialName = "Q5EOld";
             foreach (var sheet in AddMaterial("Q5H", 1.25, 2).Sheets)

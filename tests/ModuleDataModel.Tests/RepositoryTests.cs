@@ -274,6 +274,51 @@ namespace ModuleDataModel.Tests
         }
 
         [Fact]
+        public void ToolsOrToolListsClearedOrReplacedByIndexLeaveNoCombinationsBehind()
+        {
+            var repository = Repository;
+            var list = Added(repository, repository.CreateToolList("R5List"));
+            var secondList = Added(repository, repository.CreateToolList("R5SecondList"));
+            var dies = new[] { Added(repository, repository.CreateToolDie("R5FirstDie")), Added(repository, repository.CreateToolDie("R5OtherDie")) };
+            var pistons = new[] { Added(repository, repository.CreateToolPiston("R5FirstPiston")), Added(repository, repository.CreateToolPiston("R5OtherPiston")) };
+            list.ToolDies.Add(dies[0]);
+            list.ToolPistons.Add(pistons[0]);
+            repository.SaveChanges();
+            string DieLinks(int listId) => fixture.Scalar("SELECT IFNULL(GROUP_CONCAT(ToolDieId), '') FROM ToolDieToolListCombinations WHERE ToolListId = @p0", listId).ToString();
+            string PistonLinks(int listId) => fixture.Scalar("SELECT IFNULL(GROUP_CONCAT(ToolPistonId), '') FROM ToolPistonToolListCombinations WHERE ToolListId = @p0", listId).ToString();
+
+            list.ToolDies[0] = dies[1];
+            list.ToolPistons[0] = pistons[1];
+            repository.SaveChanges();
+            Assert.Equal(dies[1].Id.ToString(), DieLinks(list.Id));
+            Assert.Equal(pistons[1].Id.ToString(), PistonLinks(list.Id));
+            Assert.Empty(dies[0].ToolLists);
+            Assert.Equal(new[] { list }, pistons[1].ToolLists);
+
+            list.ToolDies.Clear();
+            list.ToolPistons.Clear();
+            repository.SaveChanges();
+            Assert.Equal(string.Empty, DieLinks(list.Id) + PistonLinks(list.Id));
+            Assert.Empty(dies[1].ToolLists);
+
+            // The same from the tools' side.
+            dies[0].ToolLists.Add(list);
+            pistons[0].ToolLists.Add(list);
+            dies[0].ToolLists[0] = secondList;
+            pistons[0].ToolLists[0] = secondList;
+            repository.SaveChanges();
+            Assert.Equal(string.Empty, DieLinks(list.Id) + PistonLinks(list.Id));
+            Assert.Equal(dies[0].Id + "/" + pistons[0].Id, DieLinks(secondList.Id) + "/" + PistonLinks(secondList.Id));
+            Assert.Empty(list.ToolDies);
+
+            dies[0].ToolLists.Clear();
+            pistons[0].ToolLists.Clear();
+            repository.SaveChanges();
+            Assert.Equal(string.Empty, DieLinks(secondList.Id) + PistonLinks(secondList.Id));
+            Assert.Empty(secondList.ToolPistons);
+        }
+
+        [Fact]
         public void HasChangesAndLoadEntityFollowTheTrackedState()
         {
             var repository = Repository;

@@ -306,6 +306,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.Infrastructure.Interfaces
         /// Removes the entity from the database and publishes an item deleted event; the general
         /// formulary is never removed.
         /// </summary>
+        /// <exception cref="InvalidOperationException">The entity is the general formulary.</exception>
         void Remove<TEntity>(TEntity sheetMetalObject) where TEntity : class, ISheetMetalData;
 
         /// <summary>
