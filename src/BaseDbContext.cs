@@ -1186,8 +1186,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>Standard-Werkstoff.</returns>
         public IMaterial GetDefaultMaterial()
         {
-            var material = this.GetCollection<Material>().FirstOrDefault(material1 => material1.IsDefaultMaterial);
-            return material;
+            return this.GetCollection<Material>().FirstOrDefault(material => material.IsDefaultMaterial);
         }
 
         /// <summary>
@@ -1395,8 +1394,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>Standard-Maschine.</returns>
         public IMachine GetDefaultMachine()
         {
-            var machine = this.GetCollection<Machine>().FirstOrDefault(machine1 => machine1.IsDefaultMachine);
-            return machine;
+            return this.GetCollection<Machine>().FirstOrDefault(machine => machine.IsDefaultMachine);
         }
 
         /// <summary>

@@ -228,10 +228,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
             // Angles are entered in degrees. The factor is 1 when the system angle unit prints as
             // "°", otherwise π/180, so 30 becomes about 0.5236. Any unit that prints differently
             // from "°" is treated as radians.
-            double mySpecialAngleConverstionFactor = (string.Compare(angleUnitSys.ToString(), "°", StringComparison.Ordinal) == 0) ? 1 : (Math.PI/180);
-            var machineBendingShorteningData1 = repository.CreateMachineBendingShortening(machineBending, 10.0 * mySpecialAngleConverstionFactor, 1.0, -0.75);
-            var machineBendingShorteningData2 = repository.CreateMachineBendingShortening(machineBending, 20.0 * mySpecialAngleConverstionFactor, 0.25, 0.8);
-            var machineBendingShorteningData3 = repository.CreateMachineBendingShortening(machineBending, 30.0 * mySpecialAngleConverstionFactor, 2.0, 1.25);
+            double angleConversionFactor = (string.Compare(angleUnitSys.ToString(), "°", StringComparison.Ordinal) == 0) ? 1 : (Math.PI/180);
+            var machineBendingShorteningData1 = repository.CreateMachineBendingShortening(machineBending, 10.0 * angleConversionFactor, 1.0, -0.75);
+            var machineBendingShorteningData2 = repository.CreateMachineBendingShortening(machineBending, 20.0 * angleConversionFactor, 0.25, 0.8);
+            var machineBendingShorteningData3 = repository.CreateMachineBendingShortening(machineBending, 30.0 * angleConversionFactor, 2.0, 1.25);
             repository.Add(machineBendingShorteningData1);
             repository.Add(machineBendingShorteningData2);
             repository.Add(machineBendingShorteningData3);
@@ -253,10 +253,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
             var angleUnitSys = PhysicalUnit.SystemAngleUnit;
             // Same degree-to-system-unit conversion as in the machine bending seeder, so 10, 20
             // and 30 mean degrees in either unit system.
-            double mySpecialAngleConverstionFactor = (string.Compare(angleUnitSys.ToString(), "°", StringComparison.Ordinal) == 0) ? 1 : (Math.PI/180);
-            var toolGroupBendingMeasurementsData1 = repository.CreateToolGroupBendingMeasurements(toolGroupBending, 10.0  * mySpecialAngleConverstionFactor, 1.0, -0.3);
-            var toolGroupBendingMeasurementsData2 = repository.CreateToolGroupBendingMeasurements(toolGroupBending, 20.0 * mySpecialAngleConverstionFactor, 0.5, 0.8);
-            var toolGroupBendingMeasurementsData3 = repository.CreateToolGroupBendingMeasurements(toolGroupBending, 30.0 * mySpecialAngleConverstionFactor, 2.0, 1.2);
+            double angleConversionFactor = (string.Compare(angleUnitSys.ToString(), "°", StringComparison.Ordinal) == 0) ? 1 : (Math.PI/180);
+            var toolGroupBendingMeasurementsData1 = repository.CreateToolGroupBendingMeasurements(toolGroupBending, 10.0  * angleConversionFactor, 1.0, -0.3);
+            var toolGroupBendingMeasurementsData2 = repository.CreateToolGroupBendingMeasurements(toolGroupBending, 20.0 * angleConversionFactor, 0.5, 0.8);
+            var toolGroupBendingMeasurementsData3 = repository.CreateToolGroupBendingMeasurements(toolGroupBending, 30.0 * angleConversionFactor, 2.0, 1.2);
             repository.Add(toolGroupBendingMeasurementsData1);
             repository.Add(toolGroupBendingMeasurementsData2);
             repository.Add(toolGroupBendingMeasurementsData3);
@@ -357,12 +357,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 repository.Add(machine);
 
                 // Create ToolGroupBending data
-                var machineBending = repository.CreateToolGroupBending(toolDieGroup, toolPistonGroup, sheet);
-                repository.Add(machineBending);
+                var toolGroupBending = repository.CreateToolGroupBending(toolDieGroup, toolPistonGroup, sheet);
+                repository.Add(toolGroupBending);
 
                 // Create MachineBending data
-                var toolGroupBending = repository.CreateMachineBending(machine, sheet);
-                repository.Add(toolGroupBending);
+                var machineBending = repository.CreateMachineBending(machine, sheet);
+                repository.Add(machineBending);
 
                 // Create formalus
                 var formulaMaterial = repository.CreateMaterialFormulary(material);
@@ -373,10 +373,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 var formulaMachine = repository.CreateMachineFormulary(material, machine);
                 formulaMachine.TryAssignToMachine(material, machine, UnitSystemFlags.UnitSystemI | UnitSystemFlags.UnitSystemSi, out note);
                 repository.Add(formulaMachine);
-                var formulaToolCombML = repository.CreateToolGroupCombinationFormulary(material, toolPistonGroup, toolDieGroup);
-                formulaToolCombML.TryAssignToToolGroupCombination(material, toolPistonGroup, toolDieGroup,
+                var formulaToolCombination = repository.CreateToolGroupCombinationFormulary(material, toolPistonGroup, toolDieGroup);
+                formulaToolCombination.TryAssignToToolGroupCombination(material, toolPistonGroup, toolDieGroup,
                     UnitSystemFlags.UnitSystemI | UnitSystemFlags.UnitSystemSi, out note);
-                repository.Add(formulaToolCombML);
+                repository.Add(formulaToolCombination);
             }
         }
 

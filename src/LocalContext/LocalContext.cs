@@ -71,13 +71,13 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.LocalConte
             {
                 // Entries that are not AttributeDefinition instances are skipped rather than
                 // treated as an error.
-                var itm = item as AttributeDefinition;
-                if (itm != null)
+                var definition = item as AttributeDefinition;
+                if (definition != null)
                 {
                     // Dictionary.Add throws on a duplicate key, so two stored definitions with the
                     // same MelradexAttributeDefinitionType make construction fail here, before the
                     // completeness check runs.
-                    this.melradexAttributeDefinitions.Add(itm.MelradexAttributeDefinitionType, itm);
+                    this.melradexAttributeDefinitions.Add(definition.MelradexAttributeDefinitionType, definition);
                 }
             }
 
@@ -85,9 +85,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.LocalConte
             // first one that is missing, so the body never runs more than once, and a context is
             // only handed out when the set is complete. Adding a value to the enum therefore
             // requires a matching stored definition, or every start-up fails here.
-            foreach (var sad in
-                from object sad in
-                    System.Enum.GetValues(typeof(MelradexAttributeDefinitionType)) where !this.melradexAttributeDefinitions.ContainsKey((MelradexAttributeDefinitionType)sad) && (MelradexAttributeDefinitionType)sad != MelradexAttributeDefinitionType.None select sad)
+            foreach (var definitionType in
+                from object definitionType in
+                    System.Enum.GetValues(typeof(MelradexAttributeDefinitionType)) where !this.melradexAttributeDefinitions.ContainsKey((MelradexAttributeDefinitionType)definitionType) && (MelradexAttributeDefinitionType)definitionType != MelradexAttributeDefinitionType.None select definitionType)
             {
                 // 60545 is the message key passed to the localization lookup; the German text is
                 // the fallback message.

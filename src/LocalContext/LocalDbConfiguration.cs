@@ -13,7 +13,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.LocalConte
     {
         #region Private Properties
 
-        private const string schemaVersionProviderInvariantName = "System.Data.SqlServerCe.4.0";
+        private const string providerInvariantName = "System.Data.SqlServerCe.4.0";
 
         #endregion // Private Properties
 
@@ -22,11 +22,11 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.LocalConte
         public LocalDbConfiguration(string databaseFolderPath)
         {
             // set connection factory
-            var connectionFactory = new SqlCeConnectionFactory(schemaVersionProviderInvariantName, databaseFolderPath, string.Empty);
+            var connectionFactory = new SqlCeConnectionFactory(providerInvariantName, databaseFolderPath, string.Empty);
             // The connection factory and the provider services must name the same invariant
             // provider, or context creation cannot resolve a provider for the connection.
             SetDefaultConnectionFactory(connectionFactory);
-            SetProviderServices(schemaVersionProviderInvariantName, SqlCeProviderServices.Instance);
+            SetProviderServices(providerInvariantName, SqlCeProviderServices.Instance);
         }
 
         #endregion // Public Methods

@@ -194,10 +194,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         /// </summary>
         public object GetValue(IHasAttributes parent)
         {
-            var attributeValueQuery = GetAttributeValue(parent);
-            if (attributeValueQuery == null)
+            var attributeValue = GetAttributeValue(parent);
+            if (attributeValue == null)
                 return defaultValue;
-            return attributeValueQuery.GetValue();
+            return attributeValue.GetValue();
         }
 
 
@@ -215,12 +215,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             if(value != null && value.GetType() != defaultValue.GetType()) return false;
 
 
-            var attributeValueQuery = GetAttributeValue(parent);
-            if (attributeValueQuery != null)
+            var oldAttributeValue = GetAttributeValue(parent);
+            if (oldAttributeValue != null)
             {
                 // The old override is removed before a new one is added, so at most one value per
                 // parent exists after this call.
-                Repository.Remove(attributeValueQuery);
+                Repository.Remove(oldAttributeValue);
             }
             if(value != null && !value.Equals(defaultValue))
             {

@@ -260,9 +260,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             {
                 // Searches the whole repository rather than this instance, so the result does not
                 // depend on this pair's own references.
-                var defaultToolPairQuery = from toolPairQuery in Repository.GetDefaultToolPairs()
-                                           where toolPairQuery.Sheet == sheet && toolPairQuery.Machine == machine
-                                           select toolPairQuery;
+                var defaultToolPairQuery = from toolPair in Repository.GetDefaultToolPairs()
+                                           where toolPair.Sheet == sheet && toolPair.Machine == machine
+                                           select toolPair;
 
                 var defaultToolPairs = defaultToolPairQuery.ToList();
                 if (defaultToolPairs.Count == 1)

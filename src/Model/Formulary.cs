@@ -847,7 +847,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             double shortening = 0;
             // K is the correction factor for the neutral fiber. It is 1 unless the bend is tight.
             double K = 1;
-            var winkelj = inclusiveAngle * Math.PI / 180;
+            var angleInRadians = inclusiveAngle * Math.PI / 180;
             // The logarithmic correction applies only for a radius above zero and a
             // radius-to-thickness ratio up to 5. For example, r=2 and t=2 give K = 0.65 +
             // 0.5*log10(1) = 0.65. A radius of zero falls back to K=1, which also keeps log10(0)
@@ -867,7 +867,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             {
                 if (inclusiveAngle < 165 + Precisions.PrecisionDoubleType)
                 {
-                    shortening = ((Math.PI - (winkelj)) * (radius + (thickness / 2) * K)) - 2 * (radius + thickness) * Math.Tan((Math.PI - (winkelj)) / 2);
+                    shortening = ((Math.PI - angleInRadians) * (radius + (thickness / 2) * K)) - 2 * (radius + thickness) * Math.Tan((Math.PI - angleInRadians) / 2);
                 }
                 else
                 {
@@ -878,7 +878,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             {
                 // Up to 90 degrees the setback is fixed at 2*(r+t). For example, 90 degrees with
                 // r=2, t=2 and K=0.65 gives (pi/2)*(2+0.65) - 8, about -3.84.
-                shortening = (Math.PI - (winkelj)) * ((radius) + (thickness / 2) * K) - 2 * ((radius) + thickness);
+                shortening = (Math.PI - angleInRadians) * ((radius) + (thickness / 2) * K) - 2 * ((radius) + thickness);
             }
             return shortening;
         }

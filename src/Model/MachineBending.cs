@@ -31,21 +31,21 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             machineBendings = new ObservableCollection<MachineBending>();
             this.imachineBendings = new ObservableCollection<IMachineBending>();
 
-            addMachineAction = (machineBending) => { machineBending.MachineBendingData = this; };
-            removeMachineAction = (machineBending) => { machineBending.MachineBendingData = null; };
+            addMachineBendingAction = (machineBending) => { machineBending.MachineBendingData = this; };
+            removeMachineBendingAction = (machineBending) => { machineBending.MachineBendingData = null; };
 
-            this.machineBendingCollectionListener = new SyncObservableCollectionListener<IMachineBending, MachineBending>(addMachineAction, removeMachineAction);
+            this.machineBendingCollectionListener = new SyncObservableCollectionListener<IMachineBending, MachineBending>(addMachineBendingAction, removeMachineBendingAction);
             this.machineBendingCollectionListener.Subscribe(this.imachineBendings, this.machineBendings);
 
-            addShorteningAction = (machineBendingShortenings) => { ((MachineBendingShortening)machineBendingShortenings).MachineBending = this; };
-            removeShorteningAction = (machineBendingShortenings) => { ((MachineBendingShortening)machineBendingShortenings).MachineBending = null; };
+            addShorteningAction = (machineBendingShortening) => { ((MachineBendingShortening)machineBendingShortening).MachineBending = this; };
+            removeShorteningAction = (machineBendingShortening) => { ((MachineBendingShortening)machineBendingShortening).MachineBending = null; };
 
             this.machineBendingShorteningCollectionListener = new SyncObservableCollectionListener<IMachineBendingShortening, MachineBendingShortening>(addShorteningAction, removeShorteningAction);
 
             this.machineBendingShorteningCollectionListener.Subscribe(this.imachineBendingShortenings, this.machineBendingShortenings);
 
-            addZShorteningAction = (machineBendingZShortenings) => { ((MachineBendingZShortening)machineBendingZShortenings).MachineBending = this; };
-            removeZShorteningAction = (machineBendingZShortenings) => { ((MachineBendingZShortening)machineBendingZShortenings).MachineBending = null; };
+            addZShorteningAction = (machineBendingZShortening) => { ((MachineBendingZShortening)machineBendingZShortening).MachineBending = this; };
+            removeZShorteningAction = (machineBendingZShortening) => { ((MachineBendingZShortening)machineBendingZShortening).MachineBending = null; };
 
             this.machineBendingZShorteningCollectionListener = new SyncObservableCollectionListener<IMachineBendingZShortening, MachineBendingZShortening>(addZShorteningAction, removeZShorteningAction);
 
@@ -486,7 +486,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         {
             // Holds the smallest positive angle difference seen so far; it starts at MaxValue so
             // the first row above the request always wins.
-            double tempInclusiveAngle = double.MaxValue;
+            double smallestAngleDifference = double.MaxValue;
             productionRadius = Double.NaN;
 
             if (!angularEps.HasValue)
@@ -502,9 +502,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                     productionRadius = machineBendingProductionRadius.ProductionRadius;
                     return true;
                 }
-                else if (inclAngleDifference > 0 && inclAngleDifference < tempInclusiveAngle)
+                else if (inclAngleDifference > 0 && inclAngleDifference < smallestAngleDifference)
                 {
-                    tempInclusiveAngle = inclAngleDifference;
+                    smallestAngleDifference = inclAngleDifference;
                     productionRadius = machineBendingProductionRadius.ProductionRadius;
                 }
             }
@@ -655,9 +655,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 
         private SyncObservableCollectionListener<IMachineBending, MachineBending> machineBendingCollectionListener;
 
-        private Action<IMachineBending> addMachineAction;
+        private Action<IMachineBending> addMachineBendingAction;
 
-        private Action<IMachineBending> removeMachineAction;
+        private Action<IMachineBending> removeMachineBendingAction;
         #endregion
 
 

@@ -166,10 +166,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 // current default taken from the repository.
                 if (value)
                 {
-                    var defaultMaterial2 = Repository.GetMaterials().Where(item => item.IsDefaultMaterial).FirstOrDefault();
-                    if (defaultMaterial2 != null)
+                    var defaultMaterial = Repository.GetMaterials().Where(item => item.IsDefaultMaterial).FirstOrDefault();
+                    if (defaultMaterial != null)
                     {
-                        defaultMaterial2.IsDefaultMaterial = false;
+                        defaultMaterial.IsDefaultMaterial = false;
                     }
                 }
 

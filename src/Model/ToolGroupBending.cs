@@ -354,10 +354,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             toolGroupBending.ToolPistonGroup = ToolPistonGroup;
             toolGroupBending.ToolDieGroup = ToolDieGroup;
 
-            foreach (var tempoObject in ToolGroupBendingMeasurements)
+            foreach (var measurement in ToolGroupBendingMeasurements)
             {
-                var copyObject = tempoObject.Copy();
-                copyObject.ToolGroupBending = toolGroupBending;
+                var measurementCopy = measurement.Copy();
+                measurementCopy.ToolGroupBending = toolGroupBending;
             }
 
             return toolGroupBending;
@@ -692,17 +692,17 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         {
             if (Math.Abs(inclusiveAngle) < angularEps)
             {
-                double dist1 = minRadiusForHem;
-                double dist2 = thickness * 0.5;
+                double minRadius = minRadiusForHem;
+                double halfThickness = thickness * 0.5;
 
                 // Nimm den Radius, der dichter am Zielradius ist.
-                if (Math.Abs(targetRadius - dist1) < Math.Abs(targetRadius - dist2))
+                if (Math.Abs(targetRadius - minRadius) < Math.Abs(targetRadius - halfThickness))
                 {
-                    productionRadius = dist1;
+                    productionRadius = minRadius;
                 }
                 else
                 {
-                    productionRadius = dist2;
+                    productionRadius = halfThickness;
                 }
 
                 // Nimm den Vorwinkel des Falzes, wenn er gesetzt ist.
@@ -756,8 +756,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         /// </summary>
         private void GetClosestMeasurements(double targetInclusiveAngle, out IToolGroupBendingMeasurements lowerMeasurement, out IToolGroupBendingMeasurements upperMeasurement)
         {
-            double smallestPositive = double.MinValue;
-            double smallestNegative = double.MaxValue;
+            double lowerDelta = double.MinValue;
+            double upperDelta = double.MaxValue;
             lowerMeasurement = null;
             upperMeasurement = null;
             foreach (var measurement in ToolGroupBendingMeasurements)
@@ -766,23 +766,22 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 {
                     double delta = measurement.InclusiveAngle - targetInclusiveAngle;
 
-                    // Negative deltas are the angles below the target; smallestPositive tracks the
-                    // one closest to zero, so lowerMeasurement is the largest angle below the
-                    // target. Example: angles 60, 90, 120 with target 100 give lower 90 and upper
+                    // Negative deltas are the angles below the target; lowerDelta tracks the one
+                    // closest to zero, so lowerMeasurement is the largest angle below the target. Example: angles 60, 90, 120 with target 100 give lower 90 and upper
                     // 120.
                     if (delta < 0)
                     {
-                        if (delta > smallestPositive)
+                        if (delta > lowerDelta)
                         {
-                            smallestPositive = delta;
+                            lowerDelta = delta;
                             lowerMeasurement = measurement;
                         }
                     }
                     else
                     {
-                        if (delta < smallestNegative)
+                        if (delta < upperDelta)
                         {
-                            smallestNegative = delta;
+                            upperDelta = delta;
                             upperMeasurement = measurement;
                         }
                     }
