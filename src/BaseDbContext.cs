@@ -123,7 +123,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 if (status.Item2 == null)
                 {
                     var localCollection = dbSet.Local;
-                    status = new Tuple<bool, ICollection>(true, (ICollection)localCollection);
+                    status = new Tuple<bool, ICollection>(true, localCollection);
                     this.dbSetsStatusCache[t] = status;
                 }
 
@@ -259,9 +259,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
 
                 // The first value is compared with itself and skipped; chains of close values
                 // collapse to the first of the chain.
-                foreach (var inputValue in input)
+                foreach (var value in input)
                 {
-                    var value = inputValue;
                     if (Math.Abs(results.Last() - value) > linearEps)
                     {
                         results.Add(value);
@@ -983,7 +982,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 var item = sheetMetalObject as Formulary;
                 if (item.Assignment == FormularyAssignment.General)
                 {
-                    throw new InvalidOperationException(this.Localization.GetLocalizedMelradexMessage(60541, ("The general formula cannot be removed!")));
+                    throw new InvalidOperationException(this.Localization.GetLocalizedMelradexMessage(60541, "The general formula cannot be removed!"));
                 }
             }
 
@@ -2048,7 +2047,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         {
             bool FilterFormula(Formulary formulary)
             {
-                if (filter((IFormulary)formulary))
+                if (filter(formulary))
                 {
                     if (string.IsNullOrEmpty(materialName) || formulary.Material != null && string.Equals(formulary.Material.Name, materialName, StringComparison.CurrentCulture))
                     {
@@ -2069,14 +2068,14 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
 
             // Where is lazy; the filter runs again on each enumeration, here once for Count and
             // once for ToList.
-            var matchingFormulaeInThisContext = this.GetCollection<Formulary>().Where((Func<Formulary, bool>)FilterFormula);
+            var matchingFormulaeInThisContext = this.GetCollection<Formulary>().Where(FilterFormula);
 
             // Exact combination not found, try with material only.
             if (matchingFormulaeInThisContext.Count() == 0 && !string.IsNullOrEmpty(machineName))
             {
                 bool FilterFormulaForMachineOnly(Formulary formulary)
                 {
-                    if (filter((IFormulary)formulary))
+                    if (filter(formulary))
                     {
                         if (string.IsNullOrEmpty(materialName) || formulary.Material != null && string.Equals(formulary.Material.Name, materialName, StringComparison.CurrentCulture))
                         {
@@ -2090,7 +2089,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                     return false;
                 }
 
-                matchingFormulaeInThisContext = this.GetCollection<Formulary>().Where((Func<Formulary, bool>)FilterFormulaForMachineOnly);
+                matchingFormulaeInThisContext = this.GetCollection<Formulary>().Where(FilterFormulaForMachineOnly);
             }
 
             return matchingFormulaeInThisContext.ToList<IFormulary>();
@@ -2118,7 +2117,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
             {
                 bool FilterFormulaForToolGroups(Formulary formulary)
                 {
-                    if (filter((IFormulary)formulary))
+                    if (filter(formulary))
                     {
                         if (string.IsNullOrEmpty(materialName) || formulary.Material != null && string.Equals(formulary.Material.Name, materialName, StringComparison.CurrentCulture))
                         {
@@ -2138,7 +2137,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                     return false;
                 }
 
-                formulas.AddRange(this.GetCollection<Formulary>().Where((Func<Formulary, bool>)FilterFormulaForToolGroups));
+                formulas.AddRange(this.GetCollection<Formulary>().Where(FilterFormulaForToolGroups));
             }
             else
             {
@@ -2150,13 +2149,13 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                     {
                         bool FilterFormulaForToolGroupsOnly(Formulary formulary)
                         {
-                            if (filter((IFormulary)formulary))
+                            if (filter(formulary))
                             {
                                 if (string.IsNullOrEmpty(materialName) || (formulary.Material != null && string.Equals(formulary.Material.Name, materialName, StringComparison.CurrentCulture)))
                                 {
                                     // Groups are compared by reference, so the groups must be the
                                     // tracked instances from this context.
-                                    if (formulary.Assignment == FormularyAssignment.ToolGroupCombination && formulary.ToolPistonGroup == (IToolPistonGroup)pistonGroup && formulary.ToolDieGroup == (IToolDieGroup)dieGroup)
+                                    if (formulary.Assignment == FormularyAssignment.ToolGroupCombination && formulary.ToolPistonGroup == pistonGroup && formulary.ToolDieGroup == dieGroup)
                                     {
                                         return IsUnitSystemAllowed(unitSystem, formulary.AllowedUnitSystem);
                                     }
@@ -2166,7 +2165,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                             return false;
                         }
 
-                        formulas.AddRange(this.GetCollection<Formulary>().Where((Func<Formulary, bool>)FilterFormulaForToolGroupsOnly));
+                        formulas.AddRange(this.GetCollection<Formulary>().Where(FilterFormulaForToolGroupsOnly));
                     }
                 }
 
@@ -2175,7 +2174,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 {
                     bool FilterForMaterialOnly(Formulary formulary)
                     {
-                        if (filter((IFormulary)formulary))
+                        if (filter(formulary))
                         {
                             if (string.IsNullOrEmpty(materialName) || (formulary.Material != null && string.Equals(formulary.Material.Name, materialName, StringComparison.CurrentCulture)))
                             {
@@ -2189,7 +2188,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                         return false;
                     }
 
-                    formulas.AddRange(this.GetCollection<Formulary>().Where((Func<Formulary, bool>)FilterForMaterialOnly));
+                    formulas.AddRange(this.GetCollection<Formulary>().Where(FilterForMaterialOnly));
                 }
             }
 

@@ -273,7 +273,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                     result.ToolDie = defaultToolPairs[0].ToolDie;
                     result.ToolPiston = defaultToolPairs[0].ToolPiston;
                 }
-                else if (defaultToolPairs.ToList().Count == 0)
+                else if (defaultToolPairs.Count == 0)
                 {
                     result = null;
                 }

@@ -623,7 +623,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             {
                 if (formulary != this && formulary.Machine == machine && CompareUnitSystems(formulary.AllowedUnitSystem, unitSystem))
                 {
-                    errorMessage = errorMessage = LocalizationProvider.Current.GetLocalizedMelradexMessage(60629, "Diese Eingabemöglichkeit ist in der Datenbank bereits vorhanden und kann daher nicht gewählt werden.");
+                    errorMessage = LocalizationProvider.Current.GetLocalizedMelradexMessage(60629, "Diese Eingabemöglichkeit ist in der Datenbank bereits vorhanden und kann daher nicht gewählt werden.");
                     return false;
                 }
             }
@@ -760,7 +760,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 // assignment.
                 if (formulary != this && formulary.Machine == null && formulary.ToolDieGroup == null && formulary.ToolPistonGroup == null && CompareUnitSystems(formulary.AllowedUnitSystem, unitSystem))
                 {
-                    errorMessage = errorMessage = LocalizationProvider.Current.GetLocalizedMelradexMessage(60629, "Diese Eingabemöglichkeit ist in der Datenbank bereits vorhanden und kann daher nicht gewählt werden.");
+                    errorMessage = LocalizationProvider.Current.GetLocalizedMelradexMessage(60629, "Diese Eingabemöglichkeit ist in der Datenbank bereits vorhanden und kann daher nicht gewählt werden.");
                     return false;
                 }
             }

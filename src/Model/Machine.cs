@@ -46,14 +46,13 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             iDefaultToolPairs = new ObservableCollection<IDefaultToolPair>();
             // The link-back actions run only for items added or removed through a synced
             // collection, on whichever side the change started.
-            Action<IMachineBending> addAction = machineBending =>
-                {
-                    machineBending.Machine = this;
-                };
             // The listener holds its actions only through weak references, so these fields keep
             // them alive as long as the machine lives. Without the fields the delegates could be
             // collected and items would stop being linked back.
-            addMachineBendingAction = addAction;
+            addMachineBendingAction = machineBending =>
+                {
+                    machineBending.Machine = this;
+                };
             removeMachineBendingAction = machineBending =>
                 {
                     machineBending.Machine = null;
@@ -62,11 +61,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             machineBendingCollectionListener.Subscribe(this.iMachineBendings, this.machineBendings);
             // The cast means every item added through the interface list must really be a
             // Formulary, otherwise an InvalidCastException is thrown while syncing.
-            Action<IFormulary> addFormularyAction = formulary =>
+            addFormularyAction = formulary =>
             {
                 ((Formulary)formulary).Machine = this;
             };
-            this.addFormularyAction = addFormularyAction;
             removeFormularyAction = formulary =>
             {
                 ((Formulary)formulary).Machine = null;
@@ -75,11 +73,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             formulaCollectionListener.Subscribe(this.iFormulas, this.formulas);
             // As with formulas, items added on either side must be DefaultToolPair instances for
             // the cast to succeed.
-            Action<IDefaultToolPair> addDefaultToolPairAction = defaultToolPair =>
+            addDefaultToolPairAction = defaultToolPair =>
             {
                 ((DefaultToolPair)defaultToolPair).Machine = this;
             };
-            this.addDefaultToolPairAction = addDefaultToolPairAction;
             removeDefaultToolPairAction = defaultToolPair =>
             {
                 ((DefaultToolPair)defaultToolPair).Machine = null;

@@ -566,8 +566,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         public IList<double> GetInclusiveAnglesList()
         {
             var distincts = new HashSet<double>(this.MachineBendingShortenings.Select(measurement => measurement.InclusiveAngle));
-            List<double> tols = distincts.ToList();
-            return BaseDbContext.SortAndFilterList(tols, Precisions.PrecisionDoubleType);
+            return BaseDbContext.SortAndFilterList(distincts.ToList(), Precisions.PrecisionDoubleType);
         }
 
         /// <summary>
@@ -577,8 +576,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         public IList<double> GetRadiiList()
         {
             var distincts = new HashSet<double>(this.MachineBendingShortenings.Select(measurement => measurement.Radius));
-            List<double> tols = distincts.ToList();
-            return BaseDbContext.SortAndFilterList(tols, Precisions.PrecisionDoubleType);
+            return BaseDbContext.SortAndFilterList(distincts.ToList(), Precisions.PrecisionDoubleType);
 
         }
 

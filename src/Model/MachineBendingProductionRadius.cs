@@ -184,16 +184,6 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 return -1;
             }
 
-            if (x.ProductionRadius > y.ProductionRadius)
-            {
-                return 1;
-            }
-
-            if (x.ProductionRadius < y.ProductionRadius)
-            {
-                return -1;
-            }
-
             return 0;
         }
 
@@ -219,16 +209,6 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             }
 
             // Compares the raw angles without the precision tolerance.
-            if (x.InclusiveAngle > y.InclusiveAngle)
-            {
-                return 1;
-            }
-
-            if (x.InclusiveAngle < y.InclusiveAngle)
-            {
-                return -1;
-            }
-
             if (x.InclusiveAngle > y.InclusiveAngle)
             {
                 return 1;

@@ -44,9 +44,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 // Lazy lookup; in design mode a mock repository is used instead of the service
                 // locator, which is not configured there.
                 if (repository == null)
-                    repository = (IRepository)(!DesignMode.IsInDesignMode
+                    repository = !DesignMode.IsInDesignMode
                         ? ServiceLocator.Current.GetInstance<IRepository>("LocalContext")
-                        : DesignMode.Repository);
+                        : DesignMode.Repository;
 
                 return repository;
             }
@@ -80,11 +80,11 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 
         #region Public Methods
 
-        public virtual string Error => ((IDataErrorInfo)DataErrorInfoBehavior).Error;
+        public virtual string Error => DataErrorInfoBehavior.Error;
 
 
         public virtual string this[string propertyName]
-            => ((IDataErrorInfo)DataErrorInfoBehavior)[propertyName];
+            => DataErrorInfoBehavior[propertyName];
 
 
         /// <summary>

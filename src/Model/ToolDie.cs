@@ -292,19 +292,17 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             this.iToolLists.CollectionChanged -= iToolListsCollectionHandler;
             this.toolDieToolListCombinations.CollectionChanged -= toolDieToolListCombinationsCollectionHandler;
 
-            var combinationItems = iToolLists;
-
             // Only Add and Remove are mirrored here; other actions change nothing in iToolLists.
             switch (e.Action)
             {
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
                     foreach (ToolDieToolListCombination item in e.NewItems)
-                        combinationItems.Add(item.ToolList);
+                        iToolLists.Add(item.ToolList);
                     break;
 
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
                     foreach (ToolDieToolListCombination item in e.OldItems)
-                        combinationItems.Remove(item.ToolList);
+                        iToolLists.Remove(item.ToolList);
                     break;
             }
 
