@@ -2023,9 +2023,9 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         private static bool IsUnitSystemAllowed(UnitSystemFlags unitSystem, UnitSystemFlags allowedUnitSystem)
         {
             bool allowed = true;
-            // None on either side, or the combined SI|US on either side, counts as matching every
+            // None on either side, or Both on either side, counts as matching every
             // unit system; only two specific systems are compared by flag.
-            if (unitSystem != UnitSystemFlags.None && allowedUnitSystem != UnitSystemFlags.None && allowedUnitSystem != (UnitSystemFlags.SI | UnitSystemFlags.US) && unitSystem != (UnitSystemFlags.SI | UnitSystemFlags.US))
+            if (unitSystem != UnitSystemFlags.None && allowedUnitSystem != UnitSystemFlags.None && allowedUnitSystem != UnitSystemFlags.Both && unitSystem != UnitSystemFlags.Both)
             {
                 // HasFlag is true when all bits of the requested system are in the allowed one.
                 allowed = allowedUnitSystem.HasFlag(unitSystem);

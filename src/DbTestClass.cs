@@ -70,20 +70,19 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 // or Current is read past the end of the sequence.
                 if (i >= 4 && i <= 6) { enumMaterial.MoveNext(); sheets[i].Material = enumMaterial.Current; }
                 else sheets[i].Material = enumMaterial.Current;
-                // With i % 4, indices 0, 4 and 8 allow only UnitSystemI, indices 1, 5 and 9 allow
-                // only UnitSystemSi, and 2, 3, 6 and 7 allow both, so every filtering combination
+                // With i % 4, indices 0, 4 and 8 allow only Inch, indices 1, 5 and 9 allow only
+                // Metric, and 2, 3, 6 and 7 allow both, so every filtering combination
                 // appears.
                 switch (i % 4)
                 {
                     case 0:
-                        sheets[i].AllowedUnitSystem = UnitSystemFlags.UnitSystemI;
+                        sheets[i].AllowedUnitSystem = UnitSystemFlags.Inch;
                         break;
                     case 1:
-                        sheets[i].AllowedUnitSystem = UnitSystemFlags.UnitSystemSi;
+                        sheets[i].AllowedUnitSystem = UnitSystemFlags.Metric;
                         break;
                     default:
-                        sheets[i].AllowedUnitSystem = UnitSystemFlags.UnitSystemI |
-                                                      UnitSystemFlags.UnitSystemSi;
+                        sheets[i].AllowedUnitSystem = UnitSystemFlags.Both;
                         break;
                 }
                 repository.Add<ISheet>(sheets[i]);
@@ -163,12 +162,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
 
         internal static void CreateDebugDummyFormularyData(ref BaseDbContext repository)
         {
-            // Loops over every declared flag value except Undefined, so a new member added to
+            // Loops over every declared flag value except None, so a new member added to
             // UnitSystemFlags automatically gets its own material, machine, groups and
             // formularies. A combined member, if one is declared, is visited as well.
             foreach (UnitSystemFlags unitSystem in Enum.GetValues(typeof(UnitSystemFlags)))
             {
-                if (unitSystem == UnitSystemFlags.Undefined)
+                if (unitSystem == UnitSystemFlags.None)
                     continue;
 
                 // TryAssign* report their outcome only through the note and the return value. Both
@@ -333,7 +332,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 // Create sheet
                 var sheet = repository.CreateSheet("Sheet" + name, 1.0);
                 sheet.Material = material;
-                sheet.AllowedUnitSystem =UnitSystemFlags.UnitSystemSi | UnitSystemFlags.UnitSystemI ;
+                sheet.AllowedUnitSystem = UnitSystemFlags.Both;
                 repository.Add(sheet);
 
                 // Create tools
@@ -368,14 +367,14 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
                 var formulaMaterial = repository.CreateMaterialFormulary(material);
                 // Every formulary is assigned to both unit systems combined, unlike the per-system
                 // seeder.
-                formulaMaterial.TryAssignToMaterial(material, UnitSystemFlags.UnitSystemI | UnitSystemFlags.UnitSystemSi, out note);
+                formulaMaterial.TryAssignToMaterial(material, UnitSystemFlags.Both, out note);
                 repository.Add(formulaMaterial);
                 var formulaMachine = repository.CreateMachineFormulary(material, machine);
-                formulaMachine.TryAssignToMachine(material, machine, UnitSystemFlags.UnitSystemI | UnitSystemFlags.UnitSystemSi, out note);
+                formulaMachine.TryAssignToMachine(material, machine, UnitSystemFlags.Both, out note);
                 repository.Add(formulaMachine);
                 var formulaToolCombination = repository.CreateToolGroupCombinationFormulary(material, toolPistonGroup, toolDieGroup);
                 formulaToolCombination.TryAssignToToolGroupCombination(material, toolPistonGroup, toolDieGroup,
-                    UnitSystemFlags.UnitSystemI | UnitSystemFlags.UnitSystemSi, out note);
+                    UnitSystemFlags.Both, out note);
                 repository.Add(formulaToolCombination);
             }
         }

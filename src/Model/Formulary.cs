@@ -213,15 +213,15 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
 
                 if ((Material != null) && (Machine == null) && (ToolDieGroup == null) && (ToolPistonGroup == null))
                 {
-                    result = FormularyAssignment.AssignedToMaterial;
+                    result = FormularyAssignment.Material;
                 }
                 else if ((Material != null) && (Machine != null) && (ToolDieGroup == null) && (ToolPistonGroup == null))
                 {
-                    result = FormularyAssignment.AssignedToMachine;
+                    result = FormularyAssignment.MachineMaterial;
                 }
                 else if ((Material != null) && (Machine == null) && (ToolDieGroup != null) && (ToolPistonGroup != null))
                 {
-                    result = FormularyAssignment.AssignedToPunchDieCombination;
+                    result = FormularyAssignment.ToolGroupCombination;
                 }
                 // Die Allgemeine Formel kann nur ohne Zuweisungen (Material, Maschine, Ober- und Unterwerkzeuggruppe) angelegt werden
                 else
@@ -644,7 +644,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             Material = (Material)material;
             Machine = (Machine)machine;
             AllowedUnitSystem = unitSystem;
-            // The tool groups are cleared so that the result matches the AssignedToMachine shape
+            // The tool groups are cleared so that the result matches the MachineMaterial shape
             // exactly.
             ToolDieGroup = null;
             ToolPistonGroup = null;
@@ -714,7 +714,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             ToolPistonGroup = (ToolPistonGroup)pistonGroup;
             ToolDieGroup = (ToolDieGroup)dieGroup;
             AllowedUnitSystem = unitSystem;
-            // The machine is cleared so that the result matches the AssignedToPunchDieCombination
+            // The machine is cleared so that the result matches the ToolGroupCombination
             // shape.
             Machine = null;
 

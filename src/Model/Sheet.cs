@@ -88,7 +88,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             this.iDefaultToolPairs = new ObservableCollection<IDefaultToolPair>();
 
             // New sheets allow both unit systems by default.
-            AllowedUnitSystem = UnitSystemFlags.Metric | UnitSystemFlags.Imperial;
+            AllowedUnitSystem = UnitSystemFlags.Both;
 
             // Only the properties registered here take part in the data error info validation. A
             // new validated property needs its own entry.

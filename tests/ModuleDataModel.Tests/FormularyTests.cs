@@ -163,17 +163,17 @@ namespace ModuleDataModel.Tests
         {
             var material = Repository.CreateMaterial("F6Units");
             var existing = Repository.CreateFormulary();
-            Assert.True(existing.TryAssignToMaterial(material, UnitSystemFlags.UnitSystemI | UnitSystemFlags.UnitSystemSi, out _));
+            Assert.True(existing.TryAssignToMaterial(material, UnitSystemFlags.Both, out _));
             var formulary = Repository.CreateFormulary();
 
             // An existing formula for both unit systems clashes with either one.
             Assert.False(formulary.TryAssignToMaterial(material, UnitSystemFlags.Metric, out _));
-            Assert.False(formulary.TryAssignToMaterial(material, UnitSystemFlags.US, out _));
+            Assert.False(formulary.TryAssignToMaterial(material, UnitSystemFlags.Inch, out _));
             Assert.True(formulary.TryAssignToMaterial(material, UnitSystemFlags.None, out _));
 
-            Assert.True(existing.TryAssignToMaterial(material, UnitSystemFlags.SI, out _));
+            Assert.True(existing.TryAssignToMaterial(material, UnitSystemFlags.Metric, out _));
             Assert.False(formulary.TryAssignToMaterial(material, UnitSystemFlags.Both, out _));
-            Assert.False(formulary.TryAssignToMaterial(material, UnitSystemFlags.UnitSystemSi, out _));
+            Assert.False(formulary.TryAssignToMaterial(material, UnitSystemFlags.Metric, out _));
             Assert.True(formulary.TryAssignToMaterial(material, UnitSystemFlags.Inch, out _));
             Assert.Equal(UnitSystemFlags.Inch, formulary.AllowedUnitSystem);
         }
