@@ -496,9 +496,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>IToolDie.</returns>
         public IToolDie CreateToolDie(string name)
         {
-            var toolDie = new ToolDie() { Name = name };
-
-            return toolDie;
+            return new ToolDie() { Name = name };
         }
 
         /// <summary>
@@ -508,9 +506,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>IToolDieGroup.</returns>
         public IToolDieGroup CreateToolDieGroup(string name)
         {
-            var toolDieGroup = new ToolDieGroup() { Name = name };
-
-            return toolDieGroup;
+            return new ToolDieGroup() { Name = name };
         }
 
         /// <summary>
@@ -568,9 +564,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>IToolPiston.</returns>
         public IToolPiston CreateToolPiston(string name)
         {
-            var toolPiston = new ToolPiston() { Name = name };
-
-            return toolPiston;
+            return new ToolPiston() { Name = name };
         }
 
         /// <summary>
@@ -580,8 +574,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel
         /// <returns>IToolPistonGroup.</returns>
         public IToolPistonGroup CreateToolPistonGroup(string name)
         {
-            var toolPistonGroup = new ToolPistonGroup() { Name = name };
-            return toolPistonGroup;
+            return new ToolPistonGroup() { Name = name };
         }
 
         #endregion

@@ -276,13 +276,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         /// </summary>
         public IMaterial Copy()
         {
-            var newMaterial = new Material()
+            return new Material()
                 {
                     Name = this.Name,
                     Density = this.Density,
                     CadMaterialNames = this.CadMaterialNames.ToList(),
                 };
-            return newMaterial;
         }
         #endregion
 

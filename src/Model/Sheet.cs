@@ -366,7 +366,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             // Only the scalar values are copied. Id, attribute values, bendings and default tool
             // pairs are not. The material instance is shared, so the copy is also added to that
             // material's Sheets collection.
-            ISheet ret = new Sheet()
+            return new Sheet()
             {
                 Name = this.Name,
                 Thickness = this.Thickness,
@@ -374,7 +374,6 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
                 ImportedOldMelradexMaterialName = ImportedOldMelradexMaterialName,
                 AllowedUnitSystem = AllowedUnitSystem
             };
-            return ret;
         }
 
         /// <summary>
@@ -385,8 +384,7 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
             // Only definitions flagged as attached to sheets are returned. The list is a new
             // snapshot on each call.
             var allDefinitions = Repository.GetAttributeDefinitions();
-            var sheetAttributes = allDefinitions.Where(attributeDefinition => attributeDefinition.IsAttachedToSheet).ToList();
-            return sheetAttributes;
+            return allDefinitions.Where(attributeDefinition => attributeDefinition.IsAttachedToSheet).ToList();
         }
 
         /// <summary>
@@ -642,9 +640,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         {
             // An empty or null machine name returns all default tool pairs. Otherwise pairs
             // without a machine are skipped, and the match is culture-sensitive.
-            var ret = DefaultToolPairs.Where(toolPair => string.IsNullOrEmpty(machineName) ||
+            return DefaultToolPairs.Where(toolPair => string.IsNullOrEmpty(machineName) ||
                 (toolPair.Machine != null && toolPair.Machine.Name.Equals(machineName, StringComparison.CurrentCulture))).ToList<IToolPair>();
-            return ret;
         }
 
         #endregion

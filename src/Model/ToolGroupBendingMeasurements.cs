@@ -137,13 +137,12 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model
         /// </summary>
         public IToolGroupBendingMeasurements Copy()
         {
-            IToolGroupBendingMeasurements toolGroupBendingMeasurements = new ToolGroupBendingMeasurements
+            return new ToolGroupBendingMeasurements
             {
                 InclusiveAngle = InclusiveAngle,
                 Shortening = Shortening,
                 ProductionRadius = ProductionRadius
             };
-            return toolGroupBendingMeasurements;
         }
         #endregion Methods
     }
