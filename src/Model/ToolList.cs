@@ -39,6 +39,8 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
         readonly ObservableCollection<Machine> machines;
         readonly ObservableCollection<IMachine> iMachines;
         readonly SyncObservableCollectionListener<IMachine, Machine> machineCollectionListener;
+        readonly Action<IMachine> addMachineAction;
+        readonly Action<IMachine> removeMachineAction;
 
         public ToolList() {
             description = string.Empty;
@@ -59,10 +61,10 @@ namespace Melradex.Software.Cad.SheetMetal.DataEditor.ModuleDataModel.Model {
 
             // Adding a machine to Machines sets its owning tool list, and removing it clears that
             // owner to null.
-            Action<IMachine> addMachineAction = machine => {
+            addMachineAction = machine => {
                 machine.ToolList = this;
             };
-            Action<IMachine> removeMachineAction = machine => {
+            removeMachineAction = machine => {
                 machine.ToolList = null;
             };
 

@@ -316,6 +316,14 @@ namespace ModuleDataModel.Tests
             repository.SaveChanges();
             Assert.Equal(string.Empty, DieLinks(secondList.Id) + PistonLinks(secondList.Id));
             Assert.Empty(secondList.ToolPistons);
+
+            // A machine added through a list's Machines after a garbage collection still gets that list.
+            var thirdList = Added(repository, repository.CreateToolList("R5ThirdList"));
+            var machine = Added(repository, repository.CreateMachine("R5ListMachine"));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            thirdList.Machines.Add(machine);
+            Assert.Same(thirdList, machine.ToolList);
         }
 
         [Fact]
